@@ -1,0 +1,9 @@
+using Brarovo.CashServer.Data;
+
+namespace Brarovo.CashServer.PaymentSystem.Jetton
+{
+    [FrontRootEntity]
+    public sealed class JettonMapping : FrontEntity
+    {
+    }
+}
