@@ -109,14 +109,14 @@ namespace Brarovo.Front.Api.Host
 		{
 			void IVersionSpecificImplementation.InitializePluginContext(IServiceProvider services, IShutdownSignal shutdownSignal, SerializableLog log)
 			{
-				PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
+				V7.PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
 #if ENABLE_SINGLE_ROOT_INIT
 				RemotingHelpers.DisconnectableMarshalByRefObject.Disconnect = RemotingServices.Disconnect;
 #endif
 			}
 			void IVersionSpecificImplementation.InitializeCulture()
 			{
-				var terminalSettings = PluginContext.Operations.GetHostTerminalSettings();
+				var terminalSettings = V7.PluginContext.Operations.GetHostTerminalSettings();
 				var ci = terminalSettings.Culture;
 				CultureInfo.DefaultThreadCurrentCulture = ci;
 				Thread.CurrentThread.CurrentCulture = ci;
@@ -131,13 +131,13 @@ namespace Brarovo.Front.Api.Host
 				if (pluginType == null)
 					throw new ArgumentNullException(nameof(pluginType));
 
-				if (!typeof(IFrontPlugin).IsAssignableFrom(pluginType))
+				if (!typeof(V7.IFrontPlugin).IsAssignableFrom(pluginType))
 					return null;
 				return "V7";
 			}
 			string IVersionSpecificImplementation.TryGetConfigurationDirectory(IServiceProvider services)
 			{
-				var pluginIntegrationService = (IPluginIntegrationService)services.GetService(typeof(IPluginIntegrationService));
+				var pluginIntegrationService = (V7.IPluginIntegrationService)services.GetService(typeof(V7.IPluginIntegrationService));
 				return pluginIntegrationService?.GetConfigsDirectoryPath();
 			}
 		}
@@ -146,14 +146,14 @@ namespace Brarovo.Front.Api.Host
 		{
 			void IVersionSpecificImplementation.InitializePluginContext(IServiceProvider services, IShutdownSignal shutdownSignal, SerializableLog log)
 			{
-				PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
+				V8.PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
 #if ENABLE_SINGLE_ROOT_INIT
 				RemotingHelpers.DisconnectableMarshalByRefObject.Disconnect = RemotingServices.Disconnect;
 #endif
 			}
 			void IVersionSpecificImplementation.InitializeCulture()
 			{
-				var terminalSettings = PluginContext.Operations.GetHostTerminalSettings();
+				var terminalSettings = V8.PluginContext.Operations.GetHostTerminalSettings();
 				var ci = terminalSettings.Culture;
 				CultureInfo.DefaultThreadCurrentCulture = ci;
 				Thread.CurrentThread.CurrentCulture = ci;
@@ -168,13 +168,13 @@ namespace Brarovo.Front.Api.Host
 				if (pluginType == null)
 					throw new ArgumentNullException(nameof(pluginType));
 
-				if (!typeof(IFrontPlugin).IsAssignableFrom(pluginType))
+				if (!typeof(V8.IFrontPlugin).IsAssignableFrom(pluginType))
 					return null;
 				return "V8";
 			}
 			string IVersionSpecificImplementation.TryGetConfigurationDirectory(IServiceProvider services)
 			{
-				var pluginIntegrationService = (IPluginIntegrationService)services.GetService(typeof(IPluginIntegrationService));
+				var pluginIntegrationService = (V8.IPluginIntegrationService)services.GetService(typeof(V8.IPluginIntegrationService));
 				return pluginIntegrationService?.GetConfigsDirectoryPath();
 			}
 		}
@@ -183,14 +183,14 @@ namespace Brarovo.Front.Api.Host
 		{
 			void IVersionSpecificImplementation.InitializePluginContext(IServiceProvider services, IShutdownSignal shutdownSignal, SerializableLog log)
 			{
-				PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
+				V9Preview3.PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
 #if ENABLE_SINGLE_ROOT_INIT
 				RemotingHelpers.DisconnectableMarshalByRefObject.Disconnect = RemotingServices.Disconnect;
 #endif
 			}
 			void IVersionSpecificImplementation.InitializeCulture()
 			{
-				var terminalSettings = PluginContext.Operations.GetHostTerminalSettings();
+				var terminalSettings = V9Preview3.PluginContext.Operations.GetHostTerminalSettings();
 				var ci = terminalSettings.Culture;
 				CultureInfo.DefaultThreadCurrentCulture = ci;
 				Thread.CurrentThread.CurrentCulture = ci;
@@ -205,13 +205,13 @@ namespace Brarovo.Front.Api.Host
 				if (pluginType == null)
 					throw new ArgumentNullException(nameof(pluginType));
 
-				if (!typeof(IFrontPlugin).IsAssignableFrom(pluginType))
+				if (!typeof(V9Preview3.IFrontPlugin).IsAssignableFrom(pluginType))
 					return null;
 				return "V9Preview3";
 			}
 			string IVersionSpecificImplementation.TryGetConfigurationDirectory(IServiceProvider services)
 			{
-				var pluginIntegrationService = (IPluginIntegrationService)services.GetService(typeof(IPluginIntegrationService));
+				var pluginIntegrationService = (V9Preview3.IPluginIntegrationService)services.GetService(typeof(V9Preview3.IPluginIntegrationService));
 				return pluginIntegrationService?.GetConfigsDirectoryPath();
 			}
 		}
@@ -220,14 +220,14 @@ namespace Brarovo.Front.Api.Host
 		{
 			void IVersionSpecificImplementation.InitializePluginContext(IServiceProvider services, IShutdownSignal shutdownSignal, SerializableLog log)
 			{
-				PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
+				V9Preview4.PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
 #if ENABLE_SINGLE_ROOT_INIT
 				RemotingHelpers.DisconnectableMarshalByRefObject.Disconnect = RemotingServices.Disconnect;
 #endif
 			}
 			void IVersionSpecificImplementation.InitializeCulture()
 			{
-				var terminalSettings = PluginContext.Operations.GetHostTerminalSettings();
+				var terminalSettings = V9Preview4.PluginContext.Operations.GetHostTerminalSettings();
 				var ci = terminalSettings.Culture;
 				CultureInfo.DefaultThreadCurrentCulture = ci;
 				Thread.CurrentThread.CurrentCulture = ci;
@@ -242,13 +242,13 @@ namespace Brarovo.Front.Api.Host
 				if (pluginType == null)
 					throw new ArgumentNullException(nameof(pluginType));
 
-				if (!typeof(IFrontPlugin).IsAssignableFrom(pluginType))
+				if (!typeof(V9Preview4.IFrontPlugin).IsAssignableFrom(pluginType))
 					return null;
 				return "V9Preview4";
 			}
 			string IVersionSpecificImplementation.TryGetConfigurationDirectory(IServiceProvider services)
 			{
-				var pluginIntegrationService = (IPluginIntegrationService)services.GetService(typeof(IPluginIntegrationService));
+				var pluginIntegrationService = (V9Preview4.IPluginIntegrationService)services.GetService(typeof(V9Preview4.IPluginIntegrationService));
 				return pluginIntegrationService?.GetConfigsDirectoryPath();
 			}
 		}
@@ -257,14 +257,14 @@ namespace Brarovo.Front.Api.Host
 		{
 			void IVersionSpecificImplementation.InitializePluginContext(IServiceProvider services, IShutdownSignal shutdownSignal, SerializableLog log)
 			{
-				PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
+				V9Preview5.PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
 #if ENABLE_SINGLE_ROOT_INIT
 				RemotingHelpers.DisconnectableMarshalByRefObject.Disconnect = RemotingServices.Disconnect;
 #endif
 			}
 			void IVersionSpecificImplementation.InitializeCulture()
 			{
-				var terminalSettings = PluginContext.Operations.GetHostTerminalSettings();
+				var terminalSettings = V9Preview5.PluginContext.Operations.GetHostTerminalSettings();
 				var ci = terminalSettings.Culture;
 				CultureInfo.DefaultThreadCurrentCulture = ci;
 				Thread.CurrentThread.CurrentCulture = ci;
@@ -279,13 +279,13 @@ namespace Brarovo.Front.Api.Host
 				if (pluginType == null)
 					throw new ArgumentNullException(nameof(pluginType));
 
-				if (!typeof(IFrontPlugin).IsAssignableFrom(pluginType))
+				if (!typeof(V9Preview5.IFrontPlugin).IsAssignableFrom(pluginType))
 					return null;
 				return "V9Preview5";
 			}
 			string IVersionSpecificImplementation.TryGetConfigurationDirectory(IServiceProvider services)
 			{
-				var pluginIntegrationService = (IPluginIntegrationService)services.GetService(typeof(IPluginIntegrationService));
+				var pluginIntegrationService = (V9Preview5.IPluginIntegrationService)services.GetService(typeof(V9Preview5.IPluginIntegrationService));
 				return pluginIntegrationService?.GetConfigsDirectoryPath();
 			}
 		}
@@ -294,14 +294,14 @@ namespace Brarovo.Front.Api.Host
 		{
 			void IVersionSpecificImplementation.InitializePluginContext(IServiceProvider services, IShutdownSignal shutdownSignal, SerializableLog log)
 			{
-				PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
+				V9.PluginContext.Initialize(services, shutdownSignal.Shutdown, log);
 #if ENABLE_SINGLE_ROOT_INIT
 				RemotingHelpers.DisconnectableMarshalByRefObject.Disconnect = RemotingServices.Disconnect;
 #endif
 			}
 			void IVersionSpecificImplementation.InitializeCulture()
 			{
-				var terminalSettings = PluginContext.Operations.GetHostTerminalSettings();
+				var terminalSettings = V9.PluginContext.Operations.GetHostTerminalSettings();
 				var ci = terminalSettings.Culture;
 				CultureInfo.DefaultThreadCurrentCulture = ci;
 				Thread.CurrentThread.CurrentCulture = ci;
@@ -316,13 +316,13 @@ namespace Brarovo.Front.Api.Host
 				if (pluginType == null)
 					throw new ArgumentNullException(nameof(pluginType));
 
-				if (!typeof(IFrontPlugin).IsAssignableFrom(pluginType))
+				if (!typeof(V9.IFrontPlugin).IsAssignableFrom(pluginType))
 					return null;
 				return "V9";
 			}
 			string IVersionSpecificImplementation.TryGetConfigurationDirectory(IServiceProvider services)
 			{
-				var pluginIntegrationService = (IPluginIntegrationService)services.GetService(typeof(IPluginIntegrationService));
+				var pluginIntegrationService = (V9.IPluginIntegrationService)services.GetService(typeof(V9.IPluginIntegrationService));
 				return pluginIntegrationService?.GetConfigsDirectoryPath();
 			}
 		}

@@ -1,0 +1,8 @@
+// Stand-in for Brarovo.Front.Api.V9Preview5.IPluginIntegrationService of the Front plugin SDK: where the plugin's configs are.
+namespace Brarovo.Front.Api.V9Preview5
+{
+    public interface IPluginIntegrationService
+    {
+        string GetConfigsDirectoryPath();
+    }
+}
