@@ -1,0 +1,9 @@
+using System;
+
+namespace Brarovo.CashServer.LinqToDB.AdoNetHelpers
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    internal sealed class IsForeignKeyAttribute : Attribute
+    {
+    }
+}
