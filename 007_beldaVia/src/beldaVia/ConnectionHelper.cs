@@ -9,7 +9,7 @@ namespace Brarovo.beldaVia
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(ConnectionHelper));
 
-        public enum LogLevel { None, Minimum, Complete }
+        public enum LogLevel { None, Minimum, Complete, Error = Minimum }
 
         public static bool? IsConnected(IPCameraSettings cfg)
         {

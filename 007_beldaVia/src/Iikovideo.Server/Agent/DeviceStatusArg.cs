@@ -8,7 +8,7 @@ namespace Brarovo.beldaVia.AgentC
         private string status;
         private bool error;
 
-        public DeviceStatusArg(string deviceId, string status, bool error)
+        public DeviceStatusArg(string deviceId, string status, bool error = false)
         {
             this.deviceId = deviceId;
             this.status = status;

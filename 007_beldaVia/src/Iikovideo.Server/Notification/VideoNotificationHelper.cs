@@ -179,7 +179,7 @@ namespace Brarovo.beldaVia.Notification
             message.AppendLine();
             message.Append(driver == null ? CreateComment() : CreateCommentForCamera(driver.GetId()));
 
-            SendMessageByEMail(isError, message.ToString());
+            NotificationHelper.SendMessageByEMail(cfg, isError, message.ToString());
         }
 
 		public static void SendMessageByEMail(bool error, string body)

@@ -28,6 +28,7 @@ namespace Brarovo.beldaVia.AgentC
             Log.Info("Start: " + httpPort);
             try
             {
+                Config.Instance.ListenPort = httpPort;
                 VideoManager.Instance.StartUp();
             }
             catch (Exception e)

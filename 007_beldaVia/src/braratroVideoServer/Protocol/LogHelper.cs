@@ -3,6 +3,7 @@ using System.IO;
 using log4net;
 using Brarovo.Framework.Common;
 using Brarovo.beldaVia;
+using Brarovo.VideoUtils;
 using Brarovo.VideoUtils.Protocol;
 
 namespace Brarovo.beldaVia.VideoProtocol

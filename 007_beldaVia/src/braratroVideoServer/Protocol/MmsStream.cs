@@ -4,6 +4,7 @@ using System.Threading;
 using log4net;
 using braratroVideoServer.Properties;
 using Brarovo.beldaVia.VideoStorage;
+using Brarovo.VideoUtils;
 using Brarovo.VideoUtils.Protocol;
 using WMEncoderLib;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Brarovo.beldaVia.VideoStorage;
 using Brarovo.VideoUtils;
 using Brarovo.VideoUtils.Protocol;
 using System.Collections.Generic;

@@ -1,0 +1,12 @@
+namespace Brarovo.beldaVia
+{
+    public enum DriverCommandType
+    {
+        StartDriver,
+        StopDriver,
+        ChangeFile,
+        DriverTimer,
+        WaitForRestartDriver,
+        RestartDriver
+    }
+}
