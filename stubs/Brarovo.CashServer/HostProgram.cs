@@ -10,6 +10,7 @@ namespace Brarovo.CashServer.StandIn
             switch (args.Length > 0 ? args[0] : string.Empty)
             {
                 case "backup": return Backup.BackupCommand.Run(args);
+                case "service": return ServiceControl.CashServerService.Run(args);
                 default:
                     Console.Error.WriteLine("usage: Brarovo.CashServer.exe <command> [arguments]");
                     return 1;

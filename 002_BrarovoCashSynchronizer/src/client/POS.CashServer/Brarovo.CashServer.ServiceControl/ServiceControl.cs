@@ -417,7 +417,7 @@ namespace Brarovo.CashServer.ServiceControl
 
         static private string GetFilePath(string title, string fileFormat)
         {
-            var dialog = new OpenFileDialog();
+            var dialog = new SaveFileDialog();
             dialog.Title = title;
             dialog.Filter = fileFormat + " files (*." + fileFormat + ")|*." + fileFormat + "|All files (*.*)|*.*";
             dialog.InitialDirectory = @"C:\";
