@@ -127,7 +127,7 @@ namespace Brarovo.beldaVia
 			using (NetworkStream networkStream = client.GetStream())
 			{
 				client.Client.ReceiveTimeout = ReceiveTimeOut;
-				string value = string.Empty;
+				var body = new MemoryStream();
 
 				int length = 0;
 				int i = 0;
@@ -170,20 +170,23 @@ namespace Brarovo.beldaVia
 
 								int pos1 = dataStr.IndexOf("\r\n\r\n");
 								if (pos1 >= 0)
-									value += dataStr.Substring(pos1 + 4, dataStr.Length - pos1 - 4);
+								{
+									int bodyStart = Encoding.UTF8.GetByteCount(dataStr.Substring(0, pos1 + 4));
+									body.Write(data, bodyStart, i - bodyStart);
+								}
 							}
 							else
 							{
-								value += dataStr;
+								body.Write(data, 0, i);
 							}
 
-							if (value.Length >= length - 4) break;
+							if (body.Length >= length - 4) break;
 						}
 					}
 					catch (IOException e)
 					{
 						var socketException = e.InnerException as SocketException;
-						if (socketException != null && socketException.ErrorCode == 10060)
+						if (socketException != null && (socketException.ErrorCode == 10060 || socketException.SocketErrorCode == SocketError.WouldBlock))
 						{
 							i = 0;
 							Log.Debug("Receive timeout, stop reading");
@@ -195,10 +198,10 @@ namespace Brarovo.beldaVia
 					}
 				} while (i > 0);
 
-				if (value.Length < length - 4)
-					Log.WarnFormat("Not all data received, try to increase timeout, value.Length: {0}, dataLength: {1}", value.Length, length);
+				if (body.Length < length - 4)
+					Log.WarnFormat("Not all data received, try to increase timeout, value.Length: {0}, dataLength: {1}", body.Length, length);
 
-				var sc = new ClientCache(client, networkStream, headers) { DataAsString = value };
+				var sc = new ClientCache(client, networkStream, headers) { Data = body.ToArray(), DataAsString = Encoding.UTF8.GetString(body.ToArray()) };
 				closeStream = ProcessCommand(this, firstLine, uri, sc).CloseStream;
 			}
 			if (closeStream)
@@ -271,7 +274,7 @@ namespace Brarovo.beldaVia
 				File.Delete(path);
 
 			var cache = (ClientCache)context;
-			byte[] buffer = Encoding.UTF8.GetBytes(cache.DataAsString);
+			byte[] buffer = cache.Data;
 			using (FileStream fStream = File.Create(path))
 			{
 				fStream.Write(buffer, 0, buffer.Length);

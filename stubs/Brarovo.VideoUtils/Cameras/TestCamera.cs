@@ -10,7 +10,7 @@ namespace Brarovo.VideoUtils
     {
         protected override string SourceArgs
         {
-            get { return "-f lavfi -i testsrc=size=320x240:rate=10"; }
+            get { return "-re -f lavfi -i testsrc=size=320x240:rate=10"; }
         }
 
         public void Init(IPCameraSettings settings)

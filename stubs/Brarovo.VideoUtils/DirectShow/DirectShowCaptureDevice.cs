@@ -9,7 +9,7 @@ namespace Brarovo.VideoUtils.DirectShow
     {
         protected override string SourceArgs
         {
-            get { return "-f lavfi -i smptebars=size=320x240:rate=10"; }
+            get { return "-re -f lavfi -i smptebars=size=320x240:rate=10"; }
         }
 
         public bool Init(VideoDriverSettings settings)

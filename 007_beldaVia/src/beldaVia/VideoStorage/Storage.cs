@@ -37,11 +37,17 @@ namespace Brarovo.beldaVia.VideoStorage {
                 foreach (var id in ids)
                     GetList(id);
             }
-            if (AviDemuxHelper.IsExist())
+            try
             {
-                infoHelper = new VideoInfoHelper { OnFinished = OnVideoInfo };
-                lock (files) infoHelper.Start(files);
+                if (!AviDemuxHelper.IsExist()) return;
             }
+            catch (Exception e)
+            {
+                Log.Warn("AviDemux is not configured: " + e.Message);
+                return;
+            }
+            infoHelper = new VideoInfoHelper { OnFinished = OnVideoInfo };
+            lock (files) infoHelper.Start(files);
         }
 
         public void Stop()
