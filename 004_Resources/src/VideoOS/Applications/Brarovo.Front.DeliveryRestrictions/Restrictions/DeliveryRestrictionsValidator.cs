@@ -34,7 +34,7 @@ namespace Brarovo.Front.DeliveryRestrictions.Restrictions
 					string.Format(DeliveryRestrictionsLocalResources.DeliveryTimeIsUnacceptableToRestrictionItem, item.Zone),
 					deliveryDurationInMinutes);
 			}
-			return CheckConditionResult.CreateAllow(item, deliveryDurationInMinutes);
+			return CheckConditionResult.CreateAllow(deliveryDurationInMinutes);
 		}
 
 		//Проверить минимальную сумму заказа (только для курьерской доставки)
@@ -48,9 +48,7 @@ namespace Brarovo.Front.DeliveryRestrictions.Restrictions
 			{
 				return CheckConditionResult.Reject(DeliveryRestrictionsLocalResources.SumIsLessThenMinimum, deliveryDurationInMinutes);
 			}
-			return item == null
-				? CheckConditionResult.CreateAllow(deliveryDurationInMinutes)
-				: CheckConditionResult.CreateAllow(item, deliveryDurationInMinutes);
+			return CheckConditionResult.CreateAllow(deliveryDurationInMinutes);
 		}
 
 		//Найти склады, обслуживающие указанные зоны
