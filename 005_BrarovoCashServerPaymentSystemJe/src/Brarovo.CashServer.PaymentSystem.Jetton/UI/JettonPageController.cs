@@ -163,7 +163,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI
                             () => JettonPluginContext.Service.VoidTransaction(
                                 CardHelper.CardExternalId(model.Card),
                                 transaction,
-                                cheque), Front.Localization.Resources.JettonLocalResources.ProcessVoidTransaction);
+                                cheque, null), Front.Localization.Resources.JettonLocalResources.ProcessVoidTransaction);
                         ViewManager.MessageBox.ShowOk(Front.Localization.Resources.JettonLocalResources.InfoOperationCancelled, "braratroCard");
                     }
                     catch (JettonException exc)
@@ -206,7 +206,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI
                             CardHelper.CardExternalId(model.Card),
                             0m,
                             transaction,
-                            cheque),
+                            cheque, null),
                         Front.Localization.Resources.JettonLocalResources.ProcessDeactivation);
                     ViewManager.MessageBox.ShowOk(Front.Localization.Resources.JettonLocalResources.InfoCardDeactivated, "braratroCard");
                 }
@@ -235,7 +235,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI
                 try
                 {
                     ViewManager.ExecuteWithProgressBar(
-                        () => JettonPluginContext.Service.Check(operationId, CardHelper.CardExternalId(model.Card), cheque),
+                        () => JettonPluginContext.Service.Check(operationId, CardHelper.CardExternalId(model.Card), cheque, null),
                         Front.Localization.Resources.JettonLocalResources.ProcessCheck);
                     ViewManager.MessageBox.ShowOk(Front.Localization.Resources.JettonLocalResources.InfoCheckProcessed, "braratroCard");
                 }
@@ -305,7 +305,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI
                     operationId,
                     CardHelper.CardExternalId(card),
                     transaction,
-                    cheque),
+                    cheque, null),
                 Front.Localization.Resources.JettonLocalResources.ProcessGuestComing);
 
             ViewManager.MessageBox.ShowOk(result, "braratroCard");
@@ -334,7 +334,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI
                     operationId,
                     CardHelper.CardExternalId(card),
                     transaction,
-                    cheque),
+                    cheque, null),
                 Front.Localization.Resources.JettonLocalResources.ProcessGuestLeaving);
 
             ViewManager.MessageBox.ShowOk(result, "braratroCard");

@@ -183,7 +183,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
             NonCashType.HasNominal ? NonCashType.Nominal : Sum,
             Transaction,
             cheque,
-            silent: !mul,
+            printCheque: !mul,
             order: orderBuilder);
 
 

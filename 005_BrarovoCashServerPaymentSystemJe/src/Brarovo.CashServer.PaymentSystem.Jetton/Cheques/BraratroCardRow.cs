@@ -1,0 +1,23 @@
+namespace Brarovo.CashServer.PaymentSystem.Jetton.Cheques
+{
+    /// <summary>
+    /// Строка чека braratroCard: остаток (значение) услуги карты и пояснения к нему.
+    /// </summary>
+    public sealed class BraratroCardRow
+    {
+        private BraratroCardRow() { }
+
+        public BraratroCardRow(string name, decimal value, string additional)
+        {
+            Name = name;
+            Value = value;
+            Additional = additional;
+        }
+
+        public string Name { get; private set; }
+
+        public decimal Value { get; private set; }
+
+        public string Additional { get; private set; }
+    }
+}

@@ -1,0 +1,134 @@
+// Stand-in for Brarovo.CashServer.Data: the Cash Server's entity bases, their markers and the menu entities
+// (products, categories, cooking places) the plugins read.
+using System;
+using System.Collections.Generic;
+using Brarovo.Data;
+using Brarovo.Framework.Common.XmlSerialization.DeserializationContexts;
+
+namespace Brarovo.CashServer.Data
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ServerRootEntityAttribute : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class FrontRootEntityAttribute : Attribute
+    {
+    }
+
+    /// <summary>An entity synced from the back office (RMS).</summary>
+    public abstract class ServerEntity
+    {
+        protected ServerEntity()
+        {
+        }
+
+        protected ServerEntity(Guid id)
+        {
+            Id = id;
+        }
+
+        public Guid Id { get; protected set; }
+
+        public bool Deleted { get; set; }
+
+        protected void ReadPersistedEntityFields(PersistedEntity source)
+        {
+            Id = source.Id;
+            Deleted = source.Deleted;
+        }
+    }
+
+    /// <summary>An entity made on the Front and kept by the Cash Server.</summary>
+    public abstract class FrontEntity
+    {
+        public Guid Id { get; set; } = Guid.NewGuid();
+    }
+
+    public interface IRmsAssignable<in T>
+    {
+        void ConvertFrom(T source, IDeserializationContext cache);
+    }
+
+    public interface IProductCategory
+    {
+        Guid Id { get; }
+
+        string Name { get; }
+    }
+
+    public sealed class ProductCategory : ServerEntity, IProductCategory
+    {
+        public ProductCategory(Guid id, string name) : base(id)
+        {
+            Name = name;
+        }
+
+        public string Name { get; private set; }
+    }
+
+    public sealed class RestaurantSection : ServerEntity
+    {
+        public RestaurantSection(Guid id, string name) : base(id)
+        {
+            Name = name;
+        }
+
+        public string Name { get; private set; }
+    }
+
+    public sealed class CookingPlace : ServerEntity
+    {
+        public CookingPlace(Guid id, RestaurantSection section) : base(id)
+        {
+            Section = section;
+        }
+
+        public RestaurantSection Section { get; private set; }
+    }
+
+    public sealed class CookingPlaceType : ServerEntity
+    {
+        public CookingPlaceType(Guid id, string name) : base(id)
+        {
+            Name = name;
+            Places = new List<CookingPlace>();
+        }
+
+        public string Name { get; private set; }
+
+        public List<CookingPlace> Places { get; private set; }
+
+        /// <summary>The place of this type serving the section, and the other places of the type.</summary>
+        public (CookingPlace, IList<CookingPlace>) GetCookingPlace(RestaurantSection section, Product dish)
+        {
+            var main = Places.Find(p => p.Section == section) ?? (Places.Count > 0 ? Places[0] : null);
+            return (main, Places.FindAll(p => p != main));
+        }
+    }
+
+    public sealed class Product : ServerEntity
+    {
+        public Product(Guid id, string name, decimal salePrice, CookingPlaceType cookingPlaceType, IProductCategory category) : base(id)
+        {
+            Name = name;
+            SalePrice = salePrice;
+            CookingPlaceType = cookingPlaceType;
+            Category = category;
+        }
+
+        public string Name { get; private set; }
+
+        public decimal SalePrice { get; set; }
+
+        public CookingPlaceType CookingPlaceType { get; set; }
+
+        public IProductCategory Category { get; private set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}

@@ -1,0 +1,115 @@
+// Stand-in for Brarovo.CashServer.Services.Data: users, cash registers (which keep what they print),
+// cafe sessions, lock tokens, the order saver and the "server entities updated" signal.
+using System;
+using System.Collections.Generic;
+using System.Reactive;
+using System.Reactive.Subjects;
+using System.Xml.Linq;
+
+namespace Brarovo.CashServer.Services.Data
+{
+    public interface IUser
+    {
+        Guid Id { get; }
+
+        string Name { get; }
+    }
+
+    public sealed class User : IUser
+    {
+        public User(string name)
+        {
+            Id = Guid.NewGuid();
+            Name = name;
+        }
+
+        public Guid Id { get; private set; }
+
+        public string Name { get; private set; }
+    }
+
+    public interface ICashRegister
+    {
+        string Name { get; }
+
+        /// <summary>Prints cheque markup; waits for the printer when <paramref name="wait"/>.</summary>
+        void Print(XElement markup, bool wait);
+    }
+
+    /// <summary>A cash register that keeps the documents it printed, in order.</summary>
+    public sealed class CashRegister : ICashRegister
+    {
+        private readonly List<XElement> printed = new List<XElement>();
+
+        public CashRegister(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; private set; }
+
+        public List<XElement> Printed
+        {
+            get { lock (printed) return new List<XElement>(printed); }
+        }
+
+        public void Print(XElement markup, bool wait)
+        {
+            lock (printed)
+                printed.Add(new XElement(markup));
+        }
+    }
+
+    public interface ICafeSession
+    {
+        Guid Id { get; }
+
+        ICashRegister CashRegister { get; }
+    }
+
+    public sealed class CafeSession : ICafeSession
+    {
+        public CafeSession(ICashRegister cashRegister)
+        {
+            Id = Guid.NewGuid();
+            CashRegister = cashRegister;
+        }
+
+        public Guid Id { get; private set; }
+
+        public ICashRegister CashRegister { get; private set; }
+    }
+
+    public interface IOrderMultiSaver
+    {
+    }
+
+    public static class ServerEntitiesUpdateFinished
+    {
+        private static readonly Subject<Unit> subject = new Subject<Unit>();
+
+        public static IObservable<Unit> Observable
+        {
+            get { return subject; }
+        }
+
+        public static void Raise()
+        {
+            subject.OnNext(Unit.Default);
+        }
+    }
+}
+
+namespace Brarovo.CashServer.Services.Data.LockInfo
+{
+    public interface ILockedObjectsToken : IDisposable
+    {
+    }
+
+    public sealed class LockedObjectsToken : ILockedObjectsToken
+    {
+        public void Dispose()
+        {
+        }
+    }
+}

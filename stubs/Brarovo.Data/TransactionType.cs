@@ -1,0 +1,10 @@
+// Stand-in for Brarovo.Data.TransactionType: the kind of a payment transaction.
+namespace Brarovo.Data
+{
+    public enum TransactionType
+    {
+        CASH,
+        CARD,
+        CREDIT,
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for Brarovo.Framework.Common.Pair<T1,T2>: an ordered pair of values.
+namespace Brarovo.Framework.Common
+{
+    public class Pair<TFirst, TSecond>
+    {
+        public Pair(TFirst first, TSecond second)
+        {
+            First = first;
+            Second = second;
+        }
+
+        public TFirst First { get; set; }
+
+        public TSecond Second { get; set; }
+
+        public override string ToString()
+        {
+            return "(" + First + ", " + Second + ")";
+        }
+    }
+}
