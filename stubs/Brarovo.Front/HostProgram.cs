@@ -10,6 +10,7 @@ namespace Brarovo.Front.StandIn
             switch (args.Length > 0 ? args[0] : string.Empty)
             {
                 case "delivery": return Delivery.DeliveryCommand.Run(args);
+                case "host": return PluginHost.PluginHostCommand.Run(args);
                 default:
                     Console.Error.WriteLine("usage: Brarovo.Front.exe <command> [arguments]");
                     return 1;
