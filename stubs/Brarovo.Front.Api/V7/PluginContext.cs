@@ -1,25 +1,11 @@
 // Stand-in for Brarovo.Front.Api.V7.PluginContext of the Front plugin SDK: the Front services, the host log and
-// the shutdown request of a plugin built against API V7, set by the plugin host.
-using System;
-
+// the shutdown request of a plugin built against API V7 (see PluginContextBase).
 namespace Brarovo.Front.Api.V7
 {
-    public static class PluginContext
+    public sealed class PluginContext : PluginContextBase<PluginContext>
     {
-        private static System.IServiceProvider services;
-        private static Action shutdown;
-
-        public static void Initialize(System.IServiceProvider services, Action shutdown, Ipc.ILog log)
+        private PluginContext()
         {
-            PluginContext.services = services ?? throw new ArgumentNullException(nameof(services));
-            PluginContext.shutdown = shutdown ?? throw new ArgumentNullException(nameof(shutdown));
-            Log = log ?? throw new ArgumentNullException(nameof(log));
         }
-
-        public static IOperationService Operations => (IOperationService)services.GetService(typeof(IOperationService));
-
-        public static Ipc.ILog Log { get; private set; }
-
-        public static void Shutdown() => shutdown();
     }
 }
