@@ -9,6 +9,7 @@ namespace Brarovo.CashServer.StandIn
         {
             switch (args.Length > 0 ? args[0] : string.Empty)
             {
+                case "jetton": return Jetton.JettonCommand.Run(args);
                 case "backup": return Backup.BackupCommand.Run(args);
                 case "service": return ServiceControl.CashServerService.Run(args);
                 default:

@@ -41,6 +41,18 @@ namespace Brarovo.CashServer.PaymentSystem
         PaymentItemStatus Status { get; }
     }
 
+    /// <summary>The host's entries of a card payment item.</summary>
+    public interface ICardPaymentItem : IPaymentItem
+    {
+        object Cheque { get; }
+
+        void Process(IBaseOrderBuilder orderBuilder, ILockedObjectsToken token, ICafeSession cafeSession, IUser cashier, IOrderMultiSaver orderSaver);
+
+        void Cancel(IBaseOrder order, ICafeSession cafeSession, IUser cashier);
+
+        void Storno(IBaseOrder order, ICafeSession cafeSession, IUser cashier);
+    }
+
     /// <summary>Marker of the payment items of the Jetton payment system.</summary>
     public interface IJettonPaymentItem
     {
@@ -72,7 +84,7 @@ namespace Brarovo.CashServer.PaymentSystem
         public decimal Sum { get; private set; }
     }
 
-    public abstract class CardPaymentItem<T> : IPaymentItem where T : CardTransaction
+    public abstract class CardPaymentItem<T> : ICardPaymentItem where T : CardTransaction
     {
         protected static readonly ILog Log = LogFactory.Instance.GetLogger(typeof(CardPaymentItem<T>));
 

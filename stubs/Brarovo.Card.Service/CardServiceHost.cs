@@ -1,0 +1,43 @@
+// Stand-in for the braratroCard card service's host: serves CardService over BasicHttpBinding on 127.0.0.1 only.
+using System;
+using System.ServiceModel;
+using Brarovo.Card.Presentation;
+
+namespace Brarovo.Card.Service
+{
+    public sealed class CardServiceHost : IDisposable
+    {
+        private readonly ServiceHost host;
+
+        public CardServiceHost(CardStore store, int port)
+        {
+            Service = new CardService(store);
+            Address = "http://127.0.0.1:" + port + "/braratroCard/POSService";
+            host = new ServiceHost(Service);
+            host.AddServiceEndpoint(typeof(IPOSService), new BasicHttpBinding { HostNameComparisonMode = HostNameComparisonMode.Exact }, Address);
+            host.Open();
+        }
+
+        public CardService Service { get; private set; }
+
+        public string Address { get; private set; }
+
+        /// <summary>Starts the service on the port with the cards of the file (used by the Cash Server stand-in).</summary>
+        public static IDisposable Start(string cardsFile, int port)
+        {
+            return new CardServiceHost(CardStore.Load(cardsFile), port);
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                host.Close();
+            }
+            catch (CommunicationException)
+            {
+                host.Abort();
+            }
+        }
+    }
+}

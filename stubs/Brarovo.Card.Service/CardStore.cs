@@ -1,0 +1,65 @@
+// Stand-in for the braratroCard card service's database: organizations, the organization-wide service catalog and
+// the cards with their services (balances, uses left); read from and written to XML.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+using Brarovo.Card.Presentation;
+
+namespace Brarovo.Card.Service
+{
+    /// <summary>What a service does to the card when it is executed.</summary>
+    public enum ServiceKind
+    {
+        /// <summary>Takes the amount from the balance of the card's service named by Target (else its own), and one use.</summary>
+        Debit,
+        /// <summary>Adds the amount to the balance of the card's service named by Target (else its own).</summary>
+        Credit,
+        /// <summary>Changes nothing: answers the balances.</summary>
+        Check,
+        Activate,
+        Deactivate,
+        /// <summary>A guest's visit: takes one use (when counted).</summary>
+        Visit,
+    }
+
+    public sealed class ServiceRecord
+    {
+        [XmlAttribute] public string External { get; set; }
+        [XmlAttribute] public string Name { get; set; }
+        [XmlAttribute] public ServiceKind Kind { get; set; }
+        [XmlAttribute] public string Target { get; set; }
+        public decimal? Balance { get; set; }
+        public decimal? UsesLeft { get; set; }
+        public List<string> ExternalMapping { get; set; } = new List<string>();
+    }
+
+    public sealed class CardRecord
+    {
+        [XmlAttribute] public string Track { get; set; }
+        [XmlAttribute] public string Owner { get; set; }
+        [XmlAttribute] public ActivityStatus State { get; set; }
+        public DateTime? DeactivationDate { get; set; }
+        public List<ServiceRecord> Services { get; set; } = new List<ServiceRecord>();
+    }
+
+    public sealed class OrganizationRecord
+    {
+        [XmlAttribute] public string Id { get; set; }
+        [XmlAttribute] public string Name { get; set; }
+    }
+
+    [XmlRoot("CardService")]
+    public sealed class CardStore
+    {
+        public List<OrganizationRecord> Organizations { get; set; } = new List<OrganizationRecord>();
+        public List<ServiceRecord> Catalog { get; set; } = new List<ServiceRecord>();
+        public List<CardRecord> Cards { get; set; } = new List<CardRecord>();
+
+        public static CardStore Load(string path)
+        {
+            using (var stream = File.OpenRead(path))
+                return (CardStore)new XmlSerializer(typeof(CardStore)).Deserialize(stream);
+        }
+    }
+}
