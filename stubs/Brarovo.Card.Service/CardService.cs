@@ -24,10 +24,7 @@ namespace Brarovo.Card.Service
             this.store = store;
         }
 
-        public CardStore Store
-        {
-            get { return store; }
-        }
+        public CardStore Store => store;
 
         public Accessor GetAccessor(string cardExternalId)
         {
@@ -126,7 +123,6 @@ namespace Brarovo.Card.Service
             };
         }
 
-        /// <summary>Changes the balance (when kept) and the uses left (when counted), journaled for Abort.</summary>
         private void Change(Guid requestId, ServiceRecord service, decimal amount, decimal uses)
         {
             if (service.UsesLeft != null && service.UsesLeft + uses < 0)
@@ -147,7 +143,6 @@ namespace Brarovo.Card.Service
             undo[requestId] = undo.TryGetValue(requestId, out var previous) ? previous + action : action;
         }
 
-        /// <summary>The card's service whose balance the service changes: its Target, else the service itself.</summary>
         private static ServiceRecord Account(CardRecord card, ServiceRecord service)
         {
             if (service.Target == null)

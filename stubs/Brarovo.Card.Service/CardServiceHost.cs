@@ -22,7 +22,6 @@ namespace Brarovo.Card.Service
 
         public string Address { get; private set; }
 
-        /// <summary>Starts the service on the port with the cards of the file (used by the Cash Server stand-in).</summary>
         public static IDisposable Start(string cardsFile, int port)
         {
             return new CardServiceHost(CardStore.Load(cardsFile), port);

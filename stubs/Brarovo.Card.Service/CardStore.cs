@@ -8,18 +8,13 @@ using Brarovo.Card.Presentation;
 
 namespace Brarovo.Card.Service
 {
-    /// <summary>What a service does to the card when it is executed.</summary>
     public enum ServiceKind
     {
-        /// <summary>Takes the amount from the balance of the card's service named by Target (else its own), and one use.</summary>
         Debit,
-        /// <summary>Adds the amount to the balance of the card's service named by Target (else its own).</summary>
         Credit,
-        /// <summary>Changes nothing: answers the balances.</summary>
         Check,
         Activate,
         Deactivate,
-        /// <summary>A guest's visit: takes one use (when counted).</summary>
         Visit,
     }
 

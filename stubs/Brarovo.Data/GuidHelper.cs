@@ -5,7 +5,6 @@ namespace Brarovo.Data
 {
     public static class GuidHelper
     {
-        /// <summary>Reads a GUID typed in any of the usual forms; throws <see cref="FormatException"/> otherwise.</summary>
         public static Guid CreateGuid(string value)
         {
             return Guid.Parse((value ?? string.Empty).Trim());

@@ -7,7 +7,6 @@ namespace Brarovo.Front.Api
 {
     public interface INotificationService
     {
-        /// <summary>Asked before a fiscal cheque of the order (its id) is printed; answers add markup to it.</summary>
         IObservableFunc<Guid, CashCheque> CashChequePrinting { get; }
     }
 }

@@ -11,13 +11,11 @@ namespace Brarovo.Front.Localization.Resources
             "Brarovo.Front.PaymentSystem.Resources.PaymentSystemLocalResources", 
             Assembly.GetExecutingAssembly());
 
-        /// <summary>Выбор продукта активации</summary>
         public static string ChooseActivationProduct
         {
 	        get { return Localizer.GetStringFromResources("ChooseActivationProduct"); }
         }
 
-        /// <summary>Подсказка: прокатайте карту</summary>
         public static string HintSlideCard
         {
 	        get { return Localizer.GetStringFromResources("HintSlideCard"); }

@@ -17,7 +17,6 @@ namespace Brarovo.CashServer.Data
     {
     }
 
-    /// <summary>An entity synced from the back office (RMS).</summary>
     public abstract class ServerEntity
     {
         protected ServerEntity()
@@ -40,7 +39,6 @@ namespace Brarovo.CashServer.Data
         }
     }
 
-    /// <summary>An entity made on the Front and kept by the Cash Server.</summary>
     public abstract class FrontEntity
     {
         public Guid Id { get; set; } = Guid.NewGuid();
@@ -100,7 +98,6 @@ namespace Brarovo.CashServer.Data
 
         public List<CookingPlace> Places { get; private set; }
 
-        /// <summary>The place of this type serving the section, and the other places of the type.</summary>
         public (CookingPlace, IList<CookingPlace>) GetCookingPlace(RestaurantSection section, Product dish)
         {
             var main = Places.Find(p => p.Section == section) ?? (Places.Count > 0 ? Places[0] : null);

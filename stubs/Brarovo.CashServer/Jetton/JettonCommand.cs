@@ -13,7 +13,6 @@ namespace Brarovo.CashServer.StandIn.Jetton
 {
     internal static class JettonCommand
     {
-        /// <summary>jetton [card service folder]: the folder holds Brarovo.Card.Service.dll, the plugin and cards.xml.</summary>
         public static int Run(string[] args)
         {
             var exeDir = Path.GetDirectoryName(typeof(JettonCommand).Assembly.Location);

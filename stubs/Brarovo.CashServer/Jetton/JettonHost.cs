@@ -79,15 +79,20 @@ namespace Brarovo.CashServer.StandIn.Jetton
 
         public NotificationService Notifications { get; } = new NotificationService();
 
-        public object Context
-        {
-            get { return context; }
-        }
+        public object Context => context;
 
-        /// <summary>Loads the plugin and runs its start hooks as the Cash Server (with the Front's main controller) does.</summary>
         public void Start()
         {
-            var type = plugin.GetExportedTypes().Single(IsPluginContext);
+            Type[] types;
+            try
+            {
+                types = plugin.GetExportedTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(t => t != null).ToArray();
+            }
+            var type = types.Single(IsPluginContext);
             context = Activator.CreateInstance(type);
             var plugged = (ICashServerPluginContext)context;
             plugged.InitContext(new PluginEnvironment(true, true));
@@ -95,7 +100,6 @@ namespace Brarovo.CashServer.StandIn.Jetton
             Call(context, "AfterModelsCreated", new ServiceProvider(Notifications));
         }
 
-        /// <summary>Whether the type is the plugin's context; types bound to WPF (absent under Mono) are not.</summary>
         private static bool IsPluginContext(Type type)
         {
             try
@@ -131,7 +135,6 @@ namespace Brarovo.CashServer.StandIn.Jetton
             return item;
         }
 
-        /// <summary>The order is paid: the processors of its service items run.</summary>
         public void OrderPaid(IBaseOrder order)
         {
             ServiceFactory.Instance.PaymentActions.ProcessServiceItems(order, Session, true);
@@ -171,15 +174,11 @@ namespace Brarovo.CashServer.StandIn.Jetton
         }
     }
 
-    /// <summary>The Front's notifications to plugins: asks the subscribers before a fiscal cheque is printed.</summary>
     public sealed class NotificationService : INotificationService, IObservableFunc<Guid, CashCheque>
     {
         private readonly List<Func<Guid, CashCheque>> subscribers = new List<Func<Guid, CashCheque>>();
 
-        public IObservableFunc<Guid, CashCheque> CashChequePrinting
-        {
-            get { return this; }
-        }
+        public IObservableFunc<Guid, CashCheque> CashChequePrinting => this;
 
         public IDisposable Subscribe(Func<Guid, CashCheque> handler)
         {
@@ -187,7 +186,6 @@ namespace Brarovo.CashServer.StandIn.Jetton
             return System.Reactive.Disposables.Disposable.Create(() => subscribers.Remove(handler));
         }
 
-        /// <summary>The answers of the subscribers for the fiscal cheque of the order.</summary>
         public List<CashCheque> PrintCashCheque(Guid orderId)
         {
             return subscribers.Select(s => s(orderId)).Where(c => c != null).ToList();

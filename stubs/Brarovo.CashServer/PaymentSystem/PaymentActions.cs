@@ -11,7 +11,6 @@ namespace Brarovo.CashServer.PaymentSystem
 {
     public abstract class BaseBonusItem : FrontEntity
     {
-        /// <summary>Applies the bonus to the order for at most <paramref name="sum"/>.</summary>
         public abstract void Apply(IBaseOrder order, decimal sum);
 
         public abstract void Cancel();
@@ -35,12 +34,10 @@ namespace Brarovo.CashServer.PaymentSystem
         }
     }
 
-    /// <summary>Data a plugin attaches to a service item of an order.</summary>
     public interface IServiceOrderItemData
     {
     }
 
-    /// <summary>The plugin's work on a service item when its order is paid or stornoed.</summary>
     public interface IServiceOrderItemProcessor<in TData> where TData : IServiceOrderItemData
     {
         void ProcessPaidItem(IServiceOrderItem item, TData data, IBaseOrder order, ICafeSession cafeSession);

@@ -41,7 +41,6 @@ namespace Brarovo.CashServer.PaymentSystem
         PaymentItemStatus Status { get; }
     }
 
-    /// <summary>The host's entries of a card payment item.</summary>
     public interface ICardPaymentItem : IPaymentItem
     {
         object Cheque { get; }
@@ -53,7 +52,6 @@ namespace Brarovo.CashServer.PaymentSystem
         void Storno(IBaseOrder order, ICafeSession cafeSession, IUser cashier);
     }
 
-    /// <summary>Marker of the payment items of the Jetton payment system.</summary>
     public interface IJettonPaymentItem
     {
     }
@@ -103,10 +101,7 @@ namespace Brarovo.CashServer.PaymentSystem
 
         public IPaymentType Type { get; private set; }
 
-        public INonCashPaymentType NonCashType
-        {
-            get { return (INonCashPaymentType)Type; }
-        }
+        public INonCashPaymentType NonCashType => (INonCashPaymentType)Type;
 
         public decimal Sum { get; set; }
 
@@ -118,10 +113,7 @@ namespace Brarovo.CashServer.PaymentSystem
 
         public object Cheque { get; protected set; }
 
-        public virtual bool AsyncProcessSupported
-        {
-            get { return true; }
-        }
+        public virtual bool AsyncProcessSupported => true;
 
         public virtual void ValidateOrder(IBaseOrder order)
         {
@@ -131,20 +123,17 @@ namespace Brarovo.CashServer.PaymentSystem
         {
         }
 
-        /// <summary>Host entry: pays the order with this item.</summary>
         public void Process(IBaseOrderBuilder orderBuilder, ILockedObjectsToken token, ICafeSession cafeSession, IUser cashier, IOrderMultiSaver orderSaver)
         {
             ExecuteProcessingOperation(orderBuilder, token, cafeSession, cashier, orderSaver);
         }
 
-        /// <summary>Host entry: cancels the payment before the order is closed.</summary>
         public void Cancel(IBaseOrder order, ICafeSession cafeSession, IUser cashier)
         {
             PerformCancelTransaction(order, CreateTransaction(CardTransactionType.Cancel, cafeSession.Id), cafeSession, cashier);
             Status = PaymentItemStatus.Cancelled;
         }
 
-        /// <summary>Host entry: stornos the payment of a closed order.</summary>
         public void Storno(IBaseOrder order, ICafeSession cafeSession, IUser cashier)
         {
             PerformStorningTransaction(order, CreateTransaction(CardTransactionType.Storno, cafeSession.Id), cafeSession, cashier);

@@ -54,7 +54,6 @@ namespace Brarovo.CashServer.PaymentSystem
 
         public string Name { get; private set; }
 
-        /// <summary>The Cash Server's payment type for a back-office one.</summary>
         public static PaymentType GetPaymentTypeFor(Brarovo.Data.PaymentType rmsPaymentType, IDeserializationContext context)
         {
             return (PaymentType)context.Resolve(typeof(PaymentType), rmsPaymentType.Id);
@@ -87,7 +86,6 @@ namespace Brarovo.CashServer.PaymentSystem
                 externalTypes[paymentSystemName] = type;
         }
 
-        /// <summary>The external type that the payment system of this type names, or null.</summary>
         public IExternalNonCashPaymentType ExternalType
         {
             get
@@ -97,7 +95,6 @@ namespace Brarovo.CashServer.PaymentSystem
             }
         }
 
-        /// <summary>A new payment item of this type, made by its external type.</summary>
         public IPaymentItem CreatePaymentItem(decimal sum)
         {
             var item = ExternalType.CreatePaymentItem(Guid.NewGuid(), this);

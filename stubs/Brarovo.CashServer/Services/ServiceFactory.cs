@@ -26,7 +26,6 @@ namespace Brarovo.CashServer.Services
     {
         public static ServiceFactory Instance { get; private set; } = new ServiceFactory();
 
-        /// <summary>Starts the host's services afresh (a new Cash Server run).</summary>
         public static ServiceFactory Reset()
         {
             return Instance = new ServiceFactory();
@@ -82,13 +81,11 @@ namespace Brarovo.CashServer.Services
         public T Entity { get; private set; }
     }
 
-    /// <summary>Entities synced from the back office; also resolves them by id while RMS data is read.</summary>
     public sealed class ServerEntities : IDeserializationContext
     {
         private readonly List<ServerEntity> entities = new List<ServerEntity>();
         private readonly Subject<ServerEntity> changes = new Subject<ServerEntity>();
 
-        /// <summary>Adds or replaces (same id and type) an entity and tells the observers.</summary>
         public void Update(ServerEntity entity)
         {
             lock (entities)
@@ -99,7 +96,6 @@ namespace Brarovo.CashServer.Services
             changes.OnNext(entity);
         }
 
-        /// <summary>Takes over a back-office entity as the Cash Server type registered for it.</summary>
         public void SyncFromRms(PersistedEntity rmsEntity)
         {
             var assignable = typeof(IRmsAssignable<>).MakeGenericType(rmsEntity.GetType());
@@ -152,15 +148,9 @@ namespace Brarovo.CashServer.Services
         private readonly List<BasePaymentAction> actions = new List<BasePaymentAction>();
         private readonly Dictionary<Type, Action<IServiceOrderItem, IBaseOrder, ICafeSession, bool>> processors = new Dictionary<Type, Action<IServiceOrderItem, IBaseOrder, ICafeSession, bool>>();
 
-        public IReadOnlyList<BasePaymentAction> Actions
-        {
-            get { return actions; }
-        }
+        public IReadOnlyList<BasePaymentAction> Actions => actions;
 
-        public IEnumerable<Type> ProcessedDataTypes
-        {
-            get { return processors.Keys; }
-        }
+        public IEnumerable<Type> ProcessedDataTypes => processors.Keys;
 
         public void RegisterPaymentAction(BasePaymentAction action)
         {
@@ -181,7 +171,6 @@ namespace Brarovo.CashServer.Services
             };
         }
 
-        /// <summary>Runs the processors of the order's service items once the order is paid (or stornoed).</summary>
         public void ProcessServiceItems(IBaseOrder order, ICafeSession cafeSession, bool paid)
         {
             foreach (var item in order.Items.OfType<IServiceOrderItem>())
@@ -196,24 +185,19 @@ namespace Brarovo.CashServer.Services
     {
         private readonly List<ICardParser> parsers = new List<ICardParser>();
 
-        public IReadOnlyList<ICardParser> Parsers
-        {
-            get { return parsers; }
-        }
+        public IReadOnlyList<ICardParser> Parsers => parsers;
 
         public void AddParser(ICardParser parser)
         {
             parsers.Add(parser);
         }
 
-        /// <summary>The card a track is for each card type that accepts it.</summary>
         public List<ICardInfo> Parse(string track)
         {
             return parsers.Select(p => p.Parse(track)).Where(c => c != null).ToList();
         }
     }
 
-    /// <summary>Tells the guest's balances from the plugins that know the guest's card.</summary>
     public interface IGuestInfoProvider
     {
         List<Pair<string, decimal>> GetGuestBalance(string cardTrack, out string errorForUser);
@@ -223,10 +207,7 @@ namespace Brarovo.CashServer.Services
     {
         private readonly List<IGuestInfoProvider> providers = new List<IGuestInfoProvider>();
 
-        public IReadOnlyList<IGuestInfoProvider> Providers
-        {
-            get { return providers; }
-        }
+        public IReadOnlyList<IGuestInfoProvider> Providers => providers;
 
         public void RegisterGuestInfoProvider(IGuestInfoProvider provider)
         {
@@ -246,7 +227,6 @@ namespace Brarovo.CashServer.Services
 
     public sealed class PriceList
     {
-        /// <summary>The price of each item of the order: its fixed price, else the product's sale price, times the amount.</summary>
         public Dictionary<IOrderItem, OrderItemPrice> GetFixedOrderPrices(IBaseOrder order)
         {
             return order.Items.WithIncludedChildren().ToDictionary(i => i, i => new OrderItemPrice((i.FixedPrice ?? i.Dish.SalePrice) * i.Amount));
@@ -261,10 +241,7 @@ namespace Brarovo.CashServer.Services
             LockedObjects = new LockedObjectsToken();
         }
 
-        public bool IsSuccessLock
-        {
-            get { return true; }
-        }
+        public bool IsSuccessLock => true;
 
         public IBaseOrderBuilder Target { get; private set; }
 
@@ -290,7 +267,6 @@ namespace Brarovo.CashServer.Services
     {
         public RestaurantSection Section { get; set; } = new RestaurantSection(Guid.NewGuid(), "Зал");
 
-        /// <summary>Prices here include VAT, so nothing is excluded.</summary>
         public decimal GetExcludedVatSumForOrderEntry(IOrderItem item, IBaseOrder order, AppliedDiscounts discounts, Dictionary<IOrderItem, OrderItemPrice> prices)
         {
             return 0m;
@@ -375,7 +351,6 @@ namespace Brarovo.CashServer.Services
         public UserSession ActiveSession { get; set; } = new UserSession(new User("Кассир"));
     }
 
-    /// <summary>The Cash Server's store of card transactions of this terminal.</summary>
     public sealed class LocalTransactionManager
     {
         private readonly List<CardTransaction> transactions = new List<CardTransaction>();
@@ -403,7 +378,6 @@ namespace Brarovo.CashServer.Services
         }
     }
 
-    /// <summary>The properties of the company and department this Cash Server belongs to.</summary>
     public sealed class FrontCorporatedProperties
     {
         public static FrontCorporatedProperties Instance { get; } = new FrontCorporatedProperties();

@@ -21,7 +21,6 @@ namespace Brarovo.Framework.WcfCommon.Internationalization
             this.culture = culture;
         }
 
-        /// <summary>The culture a service call came with (service side), or the current UI culture.</summary>
         public static CultureInfo GetIncomingCulture()
         {
             var headers = OperationContext.Current?.IncomingMessageHeaders;

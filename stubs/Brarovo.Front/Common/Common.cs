@@ -21,7 +21,6 @@ namespace Brarovo.Front.Common.Ui
 {
     public static class TaskExtensions
     {
-        /// <summary>A failure of the task goes to the UI thread's handler (here: the error output).</summary>
         public static void RethrowExceptionToUiThread(this Task task)
         {
             task.ContinueWith(t => Console.Error.WriteLine(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
@@ -31,7 +30,6 @@ namespace Brarovo.Front.Common.Ui
 
 namespace Brarovo.Front.Common.Ui.Core
 {
-    /// <summary>The folder the Front keeps its files in: BRAROVO_HOME, else the user's application data.</summary>
     public static class HomePathHelper
     {
         public static string HomePath
@@ -47,13 +45,9 @@ namespace Brarovo.Front.Common.Ui.Core
 
 namespace Brarovo.Front.Common.Ui.Core.CardProcessor.CardParser
 {
-    /// <summary>A magnetic stripe card: any non-empty track.</summary>
     public sealed class MagnetCardParser : ICardParser
     {
-        public string CardType
-        {
-            get { return "magnet"; }
-        }
+        public string CardType => "magnet";
 
         public ICardInfo Parse(string track)
         {
@@ -74,7 +68,6 @@ namespace Brarovo.Front.Common.Ui.Core.CardProcessor.CardParser
 
 namespace Brarovo.Front.Common.Ui.MvcFramework
 {
-    /// <summary>A view (WPF on the Front; here a plain holder of its model).</summary>
     public class View
     {
         public object DataContext { get; set; }

@@ -32,12 +32,8 @@ namespace Brarovo.Front.Controllers
 
         public bool StopRequested { get; set; }
 
-        public bool IsServerStoppingDisabled
-        {
-            get { return stopDisablers > 0; }
-        }
+        public bool IsServerStoppingDisabled => stopDisablers > 0;
 
-        /// <summary>Keeps the server from stopping until the result is disposed.</summary>
         public IDisposable DisableServerStopping()
         {
             System.Threading.Interlocked.Increment(ref stopDisablers);
@@ -45,7 +41,6 @@ namespace Brarovo.Front.Controllers
         }
     }
 
-    /// <summary>The card reader: a slid track goes through the Cash Server's card parsers to the handlers of its card type.</summary>
     public sealed class CardProcessor
     {
         private readonly List<KeyValuePair<EventHandler<CardRolledEventArgs>, string>> handlers = new List<KeyValuePair<EventHandler<CardRolledEventArgs>, string>>();
@@ -64,7 +59,6 @@ namespace Brarovo.Front.Controllers
                 handlers.RemoveAll(h => h.Key == handler);
         }
 
-        /// <summary>A card is slid through the reader.</summary>
         public void Slide(string track)
         {
             List<KeyValuePair<EventHandler<CardRolledEventArgs>, string>> current;
@@ -87,7 +81,6 @@ namespace Brarovo.Front.Controllers.Extensions
 {
     public static class PluginConfigPageRequirementsExtensions
     {
-        /// <summary>Whether this terminal meets the requirements; the stand-in terminal has network and Cash Server.</summary>
         public static bool IsMatch(this PluginConfigPageRequirements requirements)
         {
             return (requirements & ~PluginConfigPageRequirements.All) == 0;
@@ -124,7 +117,6 @@ namespace Brarovo.Front.Controllers.Core
         void ShowError(string text);
     }
 
-    /// <summary>The answer of a chooser popup; empty when the user cancelled.</summary>
     public struct PopupResult<T> where T : class
     {
         private readonly T value;
@@ -172,10 +164,7 @@ namespace Brarovo.Front.Controllers.Core
 
         public static IViewManager ViewManager { get; set; } = new Main.MVC.ViewManager();
 
-        public static ServiceFactory Services
-        {
-            get { return ServiceFactory.Instance; }
-        }
+        public static ServiceFactory Services => ServiceFactory.Instance;
 
         protected T AddDisposable<T>(T disposable) where T : IDisposable
         {

@@ -21,10 +21,7 @@ namespace Brarovo.Front.Main.MVC
 
         public List<OrdersPaymentInfo> CashPages { get; } = new List<OrdersPaymentInfo>();
 
-        public IMessageBox MessageBox
-        {
-            get { return this; }
-        }
+        public IMessageBox MessageBox => this;
 
         public object BackgroundRunner { get; } = new object();
 

@@ -10,7 +10,6 @@ using Brarovo.Front.PrintTemplates.Cheques.Xslt.TemplateModels;
 
 namespace Brarovo.Front.PrintTemplates.Cheques.Xslt.TemplateModels
 {
-    /// <summary>The model of the short braratroCard block (XSLT templates).</summary>
     public interface IBraratroCardShort
     {
         string OperationName { get; }
@@ -31,7 +30,6 @@ namespace Brarovo.Front.PrintTemplates.Cheques.Xslt.TemplateModels
 
 namespace Brarovo.Front.PrintTemplates.Cheques.Razor.TemplateModels
 {
-    /// <summary>The model of the short braratroCard block (Razor templates).</summary>
     public interface IBraratroCardShortCheque : IBraratroCardShort
     {
     }
@@ -39,7 +37,6 @@ namespace Brarovo.Front.PrintTemplates.Cheques.Razor.TemplateModels
 
 namespace Brarovo.Front.Views.Cheques
 {
-    /// <summary>What every cheque shows: when and where it is printed.</summary>
     public sealed class ChequeCommonData
     {
         public DateTime PrintTime { get; } = DateTime.Now;
@@ -49,10 +46,8 @@ namespace Brarovo.Front.Views.Cheques
 
     public static class ChequeTemplates
     {
-        /// <summary>Razor templates are used when set, else XSLT ones.</summary>
         public static bool UseRazorTemplates { get; set; }
 
-        /// <summary>The short braratroCard block: the operation, the card, the sum or the error, and the rows.</summary>
         public static XElement GetBraratroCardShortChequeMarkup(Lazy<IBraratroCardShort> xsltModel, Lazy<IBraratroCardShortCheque> razorModel)
         {
             IBraratroCardShort model = UseRazorTemplates ? razorModel.Value : xsltModel.Value;

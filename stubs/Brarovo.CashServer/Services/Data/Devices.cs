@@ -32,11 +32,9 @@ namespace Brarovo.CashServer.Services.Data
     {
         string Name { get; }
 
-        /// <summary>Prints cheque markup; waits for the printer when <paramref name="wait"/>.</summary>
         void Print(XElement markup, bool wait);
     }
 
-    /// <summary>A cash register that keeps the documents it printed, in order.</summary>
     public sealed class CashRegister : ICashRegister
     {
         private readonly List<XElement> printed = new List<XElement>();
@@ -48,10 +46,7 @@ namespace Brarovo.CashServer.Services.Data
 
         public string Name { get; private set; }
 
-        public List<XElement> Printed
-        {
-            get { lock (printed) return new List<XElement>(printed); }
-        }
+        public List<XElement> Printed { get { lock (printed) return new List<XElement>(printed); } }
 
         public void Print(XElement markup, bool wait)
         {
@@ -88,10 +83,7 @@ namespace Brarovo.CashServer.Services.Data
     {
         private static readonly Subject<Unit> subject = new Subject<Unit>();
 
-        public static IObservable<Unit> Observable
-        {
-            get { return subject; }
-        }
+        public static IObservable<Unit> Observable => subject;
 
         public static void Raise()
         {

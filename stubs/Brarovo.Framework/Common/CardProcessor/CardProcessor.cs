@@ -8,7 +8,6 @@ namespace Brarovo.Framework.Common.CardProcessor
         string Track { get; }
     }
 
-    /// <summary>Turns a raw track into a card of <see cref="CardType"/>, or null when the track is not one.</summary>
     public interface ICardParser
     {
         string CardType { get; }

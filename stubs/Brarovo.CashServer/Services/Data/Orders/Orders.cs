@@ -33,7 +33,6 @@ namespace Brarovo.CashServer.Services.Data.Orders
         IServiceOrderItemData Data { get; }
     }
 
-    /// <summary>A dish of the order.</summary>
     public sealed class ProductOrderItem : IOrderItem
     {
         public ProductOrderItem(Product dish, decimal amount)
@@ -47,19 +46,13 @@ namespace Brarovo.CashServer.Services.Data.Orders
 
         public Product Dish { get; private set; }
 
-        public IProductCategory Category
-        {
-            get { return Dish.Category; }
-        }
+        public IProductCategory Category => Dish.Category;
 
         public decimal Amount { get; private set; }
 
         public decimal? FixedPrice { get; set; }
 
-        public IEnumerable<IOrderItem> Children
-        {
-            get { return Enumerable.Empty<IOrderItem>(); }
-        }
+        public IEnumerable<IOrderItem> Children => Enumerable.Empty<IOrderItem>();
     }
 
     public sealed class Guest
@@ -125,17 +118,11 @@ namespace Brarovo.CashServer.Services.Data.Orders
 
         public Guid Id { get; private set; }
 
-        public IEnumerable<IOrderItem> Items
-        {
-            get { return items; }
-        }
+        public IEnumerable<IOrderItem> Items => items;
 
         public OrderDiscounts Discounts { get; } = new OrderDiscounts();
 
-        public IEnumerable<IPaymentItem> Payments
-        {
-            get { return payments; }
-        }
+        public IEnumerable<IPaymentItem> Payments => payments;
 
         public RestaurantSection RestaurantSection { get; private set; }
 
@@ -167,7 +154,6 @@ namespace Brarovo.CashServer.Services.Data.Orders
         }
     }
 
-    /// <summary>What the cash page is opened with: the order and how it is split for payment.</summary>
     public sealed class OrdersPaymentInfo
     {
         public OrdersPaymentInfo(IBaseOrderEntity order, OrderSplitInfo splitInfo)
@@ -200,7 +186,6 @@ namespace Brarovo.CashServer.Services.Data.Orders
 
 namespace Brarovo.CashServer.EntityBuilders.Orders
 {
-    /// <summary>A container (modifier group, combo) an order item is put in.</summary>
     public interface IContainer
     {
         Guid Id { get; }
@@ -288,9 +273,6 @@ namespace Brarovo.CashServer.Services.EntityBuilders.Orders
 
         public int ServeGroupNumber { get; set; }
 
-        public IEnumerable<IOrderItem> Children
-        {
-            get { return Enumerable.Empty<IOrderItem>(); }
-        }
+        public IEnumerable<IOrderItem> Children => Enumerable.Empty<IOrderItem>();
     }
 }
