@@ -11,6 +11,7 @@ namespace Brarovo.CashServer.StandIn
             {
                 case "jetton": return Jetton.JettonCommand.Run(args);
                 case "backup": return Backup.BackupCommand.Run(args);
+                case "print": return Printers.PrintCommand.Run(args);
                 case "service": return ServiceControl.CashServerService.Run(args);
                 default:
                     Console.Error.WriteLine("usage: Brarovo.CashServer.exe <command> [arguments]");

@@ -32,7 +32,8 @@ namespace Brarovo.CashServer.Devices.Printers
       {
         var responseData = new byte[minLength];
         port.ReadTimeout = (int) timeout;
-        port.Read(responseData, 0, (int)minLength);
+        for (var n = 0; n < minLength; )
+          n += port.Read(responseData, n, (int)minLength - n);
         return responseData;
       }
       finally
