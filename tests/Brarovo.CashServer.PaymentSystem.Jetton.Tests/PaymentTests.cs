@@ -25,13 +25,23 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Tests
             this.fixture = fixture;
         }
 
-        [Fact]
-        public void PayByCardDebitsTheCardSavesTheTransactionAndPrintsTheCheque()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PayByCardDebitsTheCardSavesTheTransactionAndPrintsTheCheque(bool transactional)
         {
             var card = fixture.AddCard();
             var printed = fixture.Host.Register.Printed.Count;
-
-            var item = (JettonPaymentItem)fixture.Host.Pay(fixture.Host.NewOrder(2m), 300m, card.Track);
+            JettonConfig.Instance.TransactionRequired = transactional;
+            JettonPaymentItem item;
+            try
+            {
+                item = (JettonPaymentItem)fixture.Host.Pay(fixture.Host.NewOrder(2m), 300m, card.Track);
+            }
+            finally
+            {
+                JettonConfig.Instance.TransactionRequired = false;
+            }
 
             Assert.Equal(PaymentItemStatus.Processed, item.Status);
             Assert.Equal(700m, HostFixture.Balance(card));
