@@ -9,7 +9,7 @@ namespace Brarovo.CashServer.Devices.Printers.Tests
   public class TcpWriterHelperTests
   {
     [Fact]
-    public void NetworkPrinterGetsTheJobAndReplies()
+    public async Task NetworkPrinterGetsTheJobAndReplies()
     {
       var job = new byte[3000];
       for (var i = 0; i < job.Length; i++)
@@ -35,7 +35,7 @@ namespace Brarovo.CashServer.Devices.Printers.Tests
 
         Assert.True(result.Success, result.ErrMsg);
         Assert.Equal("ST", Encoding.ASCII.GetString(result.ResponseData));
-        Assert.Equal(job, received.Result);
+        Assert.Equal(job, await received);
       }
       finally
       {
