@@ -2,6 +2,7 @@
 // Start plays the video source of the last source group through Debian's ffmpeg, as ASF either into
 // File.LocalFileName or, when a broadcast port is set, served over HTTP on that port (127.0.0.1, one client);
 // the state goes STARTING, RUNNING and, when ffmpeg ends, STOPPED (an exit code other than 0 raises OnError).
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
@@ -103,6 +104,8 @@ namespace WMEncoderLib
             SetState(WMENC_ENCODER_STATE.WMENC_ENCODER_RUNNING);
             new Thread(() =>
             {
+                // a broadcast ends with its clip even when nobody connects
+                if (!p.WaitForExit(Math.Max(0, source.MarkOut - source.MarkIn) + 30000)) p.Kill();
                 p.WaitForExit();
                 if (p.ExitCode != 0) Raise(p.ExitCode);
                 SetState(WMENC_ENCODER_STATE.WMENC_ENCODER_STOPPED);

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using log4net;
+using Mono.Unix;
 using Brarovo.beldaVia.VideoStorage;
 
 namespace Brarovo.beldaVia
@@ -28,7 +29,25 @@ namespace Brarovo.beldaVia
 		/// <summary> Папка Cash Server (там же папка Logs, см. BeldaViaServer.InitLog) </summary>
 		public static string CashServerPath
 		{
-			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"braratro\CashServer"); }
+			get
+			{
+				var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"braratro\CashServer");
+				if (Path.DirectorySeparatorChar != '\\')
+					LinkLogs(path);
+				return path;
+			}
+		}
+
+		/// <summary> Вне Windows "\" не разделитель: папка логов InitLog - одна папка "braratro\CashServer\Logs", даем на нее ссылку Logs </summary>
+		private static void LinkLogs(string path)
+		{
+			var logs = new UnixSymbolicLinkInfo(Path.Combine(path, "Logs"));
+			if (!logs.Exists)
+			{
+				Directory.CreateDirectory(path);
+				Directory.CreateDirectory(path + @"\Logs");
+				logs.CreateSymbolicLinkTo(path + @"\Logs");
+			}
 		}
 
 		public static Config Instance
