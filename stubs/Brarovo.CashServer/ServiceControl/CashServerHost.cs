@@ -72,7 +72,7 @@ namespace Brarovo.CashServer.StandIn.ServiceControl
         {
             lock (notifications)
             {
-                return notifications.Where(n => n.Sequence > afterSequence).ToList();
+                return notifications.Where(n => n.Sequence > afterSequence && n.At > DateTime.UtcNow.AddSeconds(-10)).ToList();
             }
         }
 
