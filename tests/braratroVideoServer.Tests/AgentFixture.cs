@@ -9,10 +9,7 @@ using Xunit;
 
 namespace Brarovo.beldaVia.Tests
 {
-    /// <summary>
-    /// The server as the Cash Server runs it: a VideoAgent whose start fails on a busy port, then one that starts,
-    /// sets up the test IP camera and the analog capture device and records two clips with each.
-    /// </summary>
+    /// <summary>Agents as the Cash Server runs them: one fails to start (busy port), one records two clips per device.</summary>
     public class AgentFixture : IDisposable
     {
         public const string CamXml = "<IPCameraSettings><friendlyName>Касса 1</friendlyName><CameraIP>127.0.0.1</CameraIP><ModelName>Test</ModelName>"

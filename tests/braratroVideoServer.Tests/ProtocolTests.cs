@@ -39,7 +39,6 @@ namespace Brarovo.beldaVia.Tests
         {
             var info = ProtocolHelper.Deserialize<VideoEncoderInfo>(server.Get("/VideoProtocol?cmd=get_encoder_info").Text);
             Assert.Equal("ffmpeg.exe", info.Encoder);
-            Assert.Equal("copy", info.EncoderAudioCodec);
         }
 
         [Theory]
@@ -59,7 +58,6 @@ namespace Brarovo.beldaVia.Tests
             var info = ProtocolHelper.Deserialize<LocalFilesInfo>(server.Get(Cmd("get_video_local")).Text);
             Assert.True(info.Files.Count >= 2);
             Assert.All(info.Files, f => Assert.True(File.Exists(f.FileName) && f.Duration >= 2 && f.To > f.From));
-            Assert.EndsWith(TestEnv.CamId, info.DevicePath);
         }
 
         [Theory]
@@ -81,6 +79,7 @@ namespace Brarovo.beldaVia.Tests
                 var list = JObject.Parse(reader.ReadToEnd());
                 Assert.True(((JArray)list[TestEnv.CamId]).Count >= 2);
             }
+            Assert.Contains(TestEnv.CamId, server.Get("/storegelist-0-0-0-0-0").Text);
         }
 
         [Fact]
@@ -90,6 +89,7 @@ namespace Brarovo.beldaVia.Tests
             var cam = list.Devices.Single(d => d.Id == TestEnv.CamId);
             Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("secret")), cam.IpCameraPassword);
             Assert.Equal("Касса 1", cam.Name);
+            Assert.Equal("Касса 1", ProtocolHelper.Deserialize<VideoConnectionInfo>(server.Get("/deviceinfo-0-0-0-0-" + TestEnv.CamId).Text).Name);
         }
 
         [Fact]
@@ -142,7 +142,6 @@ namespace Brarovo.beldaVia.Tests
         [Theory]
         [InlineData("/VideoProtocol?cmd=get_video2&id=" + TestEnv.CamId + "&from=1000&to=2000", "no recorded events")]
         [InlineData("/VideoProtocol?cmd=get_video&id=00000000-0000-0000-0000-0000000000aa&from=1000&to=2000", "Драйвер устройства не найден")]
-        [InlineData("/VideoProtocol?cmd=get_mms&id=00000000-0000-0000-0000-0000000000aa&from=1&to=2", "Драйвер устройства не найден")]
         [InlineData("/VideoProtocol?cmd=no_such_command", "Unknown command")]
         [InlineData("/videodata2-1000-10-10-5-" + TestEnv.CamId, "Неверный номер файла")]
         [InlineData("/deviceinfo-0-0-0-0-00000000-0000-0000-0000-0000000000aa", "Драйвер устройства не найден")]

@@ -1,11 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Xml.Serialization;
-using Brarovo.beldaVia.AgentC;
 using Brarovo.VideoUtils;
 using Brarovo.VideoUtils.Protocol;
 using Xunit;
@@ -14,7 +13,6 @@ using Xunit;
 
 namespace Brarovo.beldaVia.Tests
 {
-    /// <summary>Temp root as RootVideoPath, notification sinks, storage settings; one per test run.</summary>
     public static class TestEnv
     {
         public const string CamId = "6f1c2a3b-0000-4000-8000-000000000001";
@@ -30,7 +28,7 @@ namespace Brarovo.beldaVia.Tests
             Directory.CreateDirectory(Path.Combine(Root, "Encoder"));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Encoder", "ffmpeg.exe"), Path.Combine(Root, "Encoder", "ffmpeg.exe"));
             File.Copy(Path.Combine(Stubs, "VideoUpdater", "VideoUpdater.exe"), Path.Combine(Root, "VideoUpdater.exe"));
-            File.WriteAllText(Path.Combine(Root, "afile"), "a file where a folder should be");
+            File.WriteAllText(Path.Combine(Root, "afile"), "x");
             Smtp = new SmtpSink();
             Http = new HttpSink(FreePort());
             var cfg = new VideoStorageCfgList { RootPath = Path.Combine(Root, "Video"), Notification = Notification(Smtp.Port) };
@@ -44,9 +42,7 @@ namespace Brarovo.beldaVia.Tests
             Config.Instance.SynchronizeAccuracyTime = 5;
         }
 
-        public static void Init()
-        {
-        }
+        public static void Init() { }
 
         public static NotificationConfig Notification(int smtpPort)
         {
@@ -73,10 +69,7 @@ namespace Brarovo.beldaVia.Tests
             return port;
         }
 
-        public static long VideoNow
-        {
-            get { return IPCameraUtils.ToVideoTime(DateTime.Now); }
-        }
+        public static long VideoNow { get { return IPCameraUtils.ToVideoTime(DateTime.Now); } }
 
         /// <summary>One request over TCP to 127.0.0.1:port; the reply up to the closed connection.</summary>
         public static Reply Send(int port, string method, string uri, byte[] body = null, string raw = null)
@@ -85,10 +78,8 @@ namespace Brarovo.beldaVia.Tests
             using (var stream = client.GetStream())
             {
                 var head = raw ?? method + " " + uri + " HTTP/1.0\r\nHost: 127.0.0.1\r\n" + (body != null ? "Content-Length: " + body.Length + "\r\n" : "") + "\r\n";
-                var request = new MemoryStream();
-                request.Write(Encoding.UTF8.GetBytes(head), 0, Encoding.UTF8.GetByteCount(head));
-                if (body != null) request.Write(body, 0, body.Length);
-                stream.Write(request.ToArray(), 0, (int)request.Length);
+                var request = Encoding.UTF8.GetBytes(head).Concat(body ?? new byte[0]).ToArray();
+                stream.Write(request, 0, request.Length);
                 client.ReceiveTimeout = 60000;
                 var reply = new MemoryStream();
                 stream.CopyTo(reply);

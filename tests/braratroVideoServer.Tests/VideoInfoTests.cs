@@ -116,13 +116,6 @@ namespace Brarovo.beldaVia.Tests
         }
 
         [Fact]
-        public void OldDeviceInfoAndStorageList()
-        {
-            Assert.Equal(TestEnv.CamId, ProtocolHelper.Deserialize<VideoConnectionInfo>(server.Get("/deviceinfo-0-0-0-0-" + TestEnv.CamId).Text).Id);
-            Assert.Contains(TestEnv.CamId, server.Get("/storegelist-0-0-0-0-0").Text);
-        }
-
-        [Fact]
         public void StorageSettingsAreReadAndApplied()
         {
             var cfg = ProtocolHelper.Deserialize<VideoStorageCfgList>(server.Get("/storagecfg-0-0-0-0-0").Text);
