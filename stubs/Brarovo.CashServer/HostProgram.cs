@@ -13,6 +13,7 @@ namespace Brarovo.CashServer.StandIn
                 case "backup": return Backup.BackupCommand.Run(args);
                 case "print": return Printers.PrintCommand.Run(args);
                 case "service": return ServiceControl.CashServerService.Run(args);
+                case "video": return Video.VideoAgentCommand.Run(args);
                 default:
                     Console.Error.WriteLine("usage: Brarovo.CashServer.exe <command> [arguments]");
                     return 1;
