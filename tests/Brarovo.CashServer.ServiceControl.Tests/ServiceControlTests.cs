@@ -28,7 +28,7 @@ namespace Brarovo.CashServer.ServiceControl.Tests
                 Assert.Equal(Color.Gray.ToArgb(), IconColor(tray));
                 tray.StartHost();
                 tray.WaitUntil(() => IconColor(tray) == Color.SeaGreen.ToArgb());
-                tray.Click("exportOrdersToolStripMenuItem");
+                tray.Ui(tray.OpenMenu);
                 Assert.False(tray.Ui(() => tray.Field<ToolStripMenuItem>("startServiceToolStripMenuItem").Enabled));
                 Assert.True(tray.Ui(() => tray.Field<ToolStripMenuItem>("stopServiceToolStripMenuItem").Enabled));
                 tray.StopHost();

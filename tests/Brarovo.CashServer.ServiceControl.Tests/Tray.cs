@@ -101,18 +101,21 @@ namespace Brarovo.CashServer.ServiceControl.Tests
         /// <summary>Opens the tray menu (its Opening refreshes the items) and clicks an item, without waiting for the dialogs it opens.</summary>
         public void Click(string item)
         {
-            Ui(() => typeof(ServiceControl).GetMethod("contextMenuTrayIcon_Opening", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(Form, new object[] { null, new CancelEventArgs() }));
+            Ui(OpenMenu);
             Form.BeginInvoke(new Action(() => Field<ToolStripMenuItem>(item).PerformClick()));
         }
 
         /// <summary>Opens the tray menu and tells whether an item is shown in it.</summary>
         public bool Available(string item) => Ui(() =>
         {
-            typeof(ServiceControl).GetMethod("contextMenuTrayIcon_Opening", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(Form, new object[] { null, new CancelEventArgs() });
+            OpenMenu();
             return Field<ToolStripMenuItem>(item).Available;
         });
+
+        /// <summary>What opening the tray menu does (on the UI thread): its Opening handler refreshes the items.</summary>
+        public void OpenMenu() =>
+            typeof(ServiceControl).GetMethod("contextMenuTrayIcon_Opening", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Form, new object[] { null, new CancelEventArgs() });
 
         public TForm WaitForm<TForm>(Func<TForm, bool> match = null) where TForm : Form =>
             WaitUntil(() => Ui(() => Application.OpenForms.OfType<TForm>().FirstOrDefault(f => f.Visible && (match == null || match(f)))));
