@@ -45,16 +45,23 @@ namespace Brarovo.CashServer.StandIn.ServiceControl
                 return 0;
             }
             var remoteHost = Connect();
-            switch (args.Length > 2 ? args[2] : string.Empty)
+            try
             {
-                case "notify": remoteHost.Queue("notify", args[3], null, null, args.Length > 4 ? int.Parse(args[4]) : 1); return 0;
-                case "join": remoteHost.Queue("notify", null, null, ServerState.Joining, 0); return 0;
-                case "restart": remoteHost.Queue("restart", args[3], args.Length > 4 ? args[4] : string.Empty, null, 0); return 0;
-                case "shutdown": remoteHost.Queue("shutdown", args[3], null, null, 0); return 0;
-                default:
-                    Console.Error.WriteLine("usage: Brarovo.CashServer.exe service send notify <text> [ms] | join | restart <reason> <arguments> | shutdown <reason>");
-                    return 1;
+                switch (args.Length > 2 ? args[2] : string.Empty)
+                {
+                    case "notify": remoteHost.Queue("notify", args[3], null, null, args.Length > 4 ? int.Parse(args[4]) : 1); return 0;
+                    case "join": remoteHost.Queue("notify", null, null, ServerState.Joining, 0); return 0;
+                    case "restart": remoteHost.Queue("restart", args[3], args.Length > 4 ? args[4] : string.Empty, null, 0); return 0;
+                    case "shutdown": remoteHost.Queue("shutdown", args[3], null, null, 0); return 0;
+                }
             }
+            catch (RemotingException ex)
+            {
+                Console.Error.WriteLine("no Cash Server at " + Url + ": " + ex.Message);
+                return 2;
+            }
+            Console.Error.WriteLine("usage: Brarovo.CashServer.exe service send notify <text> [ms] | join | restart <reason> <arguments> | shutdown <reason>");
+            return 1;
         }
 
         public static CashServerHost Connect()
