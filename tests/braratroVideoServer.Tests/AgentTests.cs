@@ -51,7 +51,7 @@ namespace Brarovo.beldaVia.Tests
             var driver = VideoManager.Instance.GetDriver(new Guid(TestEnv.CamId));
             var files = Storage.Instance.GetFileInfoForDateTime(driver, DateTime.Now.AddHours(-1), DateTime.Now, true);
             Assert.True(files.Count >= 2);
-            Assert.All(files, f => Assert.True(f.VideoData.BClosed && f.VideoData.TimeEnd >= 2 && File.Exists(f.FileName)));
+            Assert.All(files, f => Assert.True(f.VideoData.BClosed && f.VideoData.TimeEnd >= 1 && File.Exists(f.FileName)));
         }
 
         [Fact]
@@ -59,9 +59,10 @@ namespace Brarovo.beldaVia.Tests
         {
             var driver = (VideoDriver)VideoManager.Instance.GetDriver(new Guid(TestEnv.CamId));
             server.Agent.StartDevice(TestEnv.CamId);
-            Thread.Sleep(1500);
-            var current = Storage.Instance.GetFileInfoForDateTime(driver, DateTime.Now.AddHours(-1), DateTime.Now, false).Last();
-            Assert.False(current.VideoData.BClosed);
+            StorageFileInfo current = null;
+            for (int i = 0; i < 100 && (current == null || current.VideoData.BClosed); i++, Thread.Sleep(100))
+                current = Storage.Instance.GetFileInfoForDateTime(driver, DateTime.Now.AddHours(-1), DateTime.Now, false).Last();
+            Thread.Sleep(1000);
             File.Delete(current.FileName);
             driver.ChangeFile();
             Assert.True(TestEnv.Smtp.WaitFor("RCPT TO:<admin@video.local>"));

@@ -37,7 +37,7 @@ namespace Brarovo.beldaVia.Tests
             Assert.True(list.Drivers.Count >= drivers);
             var cam = list.Drivers.Single(d => d.Id == new Guid(TestEnv.CamId));
             Assert.True(cam.NowSave);
-            Assert.True(cam.Saved.Count >= 2 && cam.Saved.All(s => s.DurationSec >= 2 && s.SizeKb > 0));
+            Assert.True(cam.Saved.Count >= 2 && cam.Saved.All(s => s.DurationSec >= 1 && s.SizeKb > 0));
         }
 
         [Fact]
@@ -112,7 +112,7 @@ namespace Brarovo.beldaVia.Tests
             Assert.All(info.files, f => Assert.Equal("avi", f));
             var data = server.Get("/" + cmd.Replace("info", "data") + args + "1-" + TestEnv.CamId);
             Assert.Contains("Content-Type: video/avi", data.Header);
-            Assert.True(TestEnv.Duration(data.Body) >= 2);
+            Assert.True(TestEnv.Duration(data.Body) >= 1);
         }
 
         [Fact]

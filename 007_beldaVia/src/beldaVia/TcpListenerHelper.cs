@@ -42,11 +42,11 @@ namespace Brarovo.beldaVia
 				try
 				{
 					listner.Start();
+					running = true;
 					for (int i = 0; i < MaxAsyncCals; i++)
 					{
 						ThreadPool.QueueUserWorkItem(new WaitCallback(WaitForClient));
 					}
-					running = true;
 				}
 				catch (Exception ex)
 				{
