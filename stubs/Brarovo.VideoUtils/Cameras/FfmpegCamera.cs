@@ -13,6 +13,17 @@ namespace Brarovo.VideoUtils
         private static readonly ILog Log = LogManager.GetLogger(typeof(FfmpegCamera));
         private static readonly List<FfmpegCamera> Running = new List<FfmpegCamera>();
 
+        static FfmpegCamera()
+        {
+            // recordings must not outlive the process that started them
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                List<FfmpegCamera> cameras;
+                lock (Running) cameras = new List<FfmpegCamera>(Running);
+                cameras.ForEach(c => c.StopSaveFile());
+            };
+        }
+
         private readonly object lockObject = new object();
         private Process process;
 
