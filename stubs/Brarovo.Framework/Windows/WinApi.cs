@@ -18,8 +18,6 @@ namespace Brarovo.Framework.Windows
         public const int ERROR_IO_PENDING = 997;
         public const uint WAIT_OBJECT_0 = 0;
         public const uint WAIT_TIMEOUT = 0x102;
-        private const uint WAIT_FAILED = 0xFFFFFFFF;
-        private const uint INFINITE = 0xFFFFFFFF;
 
         private static readonly bool IsWindows = Environment.OSVersion.Platform != PlatformID.Unix && Environment.OSVersion.Platform != PlatformID.MacOSX;
 
@@ -142,16 +140,7 @@ namespace Brarovo.Framework.Windows
 
             public static bool ReadFile(SafeFileHandle file, byte[] buffer, uint count, IntPtr eventHandle)
             {
-                FileStream stream;
-                try
-                {
-                    stream = GetFile(file);
-                }
-                catch (IOException ex)
-                {
-                    LastErrorMessage = ex.Message;
-                    return false;
-                }
+                var stream = GetFile(file);
                 var done = GetEvent(eventHandle);
                 new Thread(() =>
                 {
@@ -177,13 +166,7 @@ namespace Brarovo.Framework.Windows
 
             public static uint WaitForSingleObject(IntPtr handle, uint milliseconds)
             {
-                ManualResetEvent ev;
-                lock (Sync)
-                {
-                    if (!Events.TryGetValue(handle, out ev))
-                        return WAIT_FAILED;
-                }
-                return ev.WaitOne(milliseconds == INFINITE ? Timeout.Infinite : (int)Math.Min(milliseconds, int.MaxValue)) ? WAIT_OBJECT_0 : WAIT_TIMEOUT;
+                return GetEvent(handle).WaitOne((int)Math.Min(milliseconds, int.MaxValue)) ? WAIT_OBJECT_0 : WAIT_TIMEOUT;
             }
 
             public static bool CancelIo(SafeFileHandle file)

@@ -10,9 +10,6 @@ namespace Brarovo.Framework.Common.Text
     {
         public static Encoding GetEncoding(string codePage)
         {
-            if (string.IsNullOrEmpty(codePage))
-                return null;
-
             try
             {
                 int number;
