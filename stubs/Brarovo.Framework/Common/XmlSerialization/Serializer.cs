@@ -10,31 +10,19 @@ namespace Brarovo.Framework.Common.XmlSerialization
     {
         public static void SerializeToDocument(object value, XmlWriter writer, string rootElementName)
         {
-            writer.WriteStartDocument();
-            WriteValue(value, writer, rootElementName);
-            writer.WriteEndDocument();
-        }
-
-        private static void WriteValue(object value, XmlWriter writer, string name)
-        {
-            writer.WriteStartElement(name);
             var type = value.GetType();
-            if (value is IConvertible)
+            writer.WriteStartDocument();
+            writer.WriteStartElement(rootElementName);
+            writer.WriteAttributeString("cls", type.FullName + ", " + type.Assembly.GetName().Name);
+            foreach (var property in type.GetProperties())
             {
-                writer.WriteString(value is bool flag ? XmlConvert.ToString(flag) : Convert.ToString(value, CultureInfo.InvariantCulture));
-            }
-            else
-            {
-                writer.WriteAttributeString("cls", type.FullName + ", " + type.Assembly.GetName().Name);
-                foreach (var property in type.GetProperties())
-                {
-                    var propertyValue = property.CanRead && property.GetIndexParameters().Length == 0 ? property.GetValue(value) : null;
-                    if (propertyValue != null)
-                        WriteValue(propertyValue, writer, char.ToLowerInvariant(property.Name[0]) + property.Name.Substring(1));
-                }
+                var propertyValue = property.GetValue(value);
+                if (propertyValue != null)
+                    writer.WriteElementString(char.ToLowerInvariant(property.Name[0]) + property.Name.Substring(1), Convert.ToString(propertyValue, CultureInfo.InvariantCulture));
             }
 
             writer.WriteEndElement();
+            writer.WriteEndDocument();
         }
     }
 }
