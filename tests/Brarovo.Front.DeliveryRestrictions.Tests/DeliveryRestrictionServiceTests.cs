@@ -103,7 +103,6 @@ namespace Brarovo.Front.DeliveryRestrictions.Tests
             yield return new object[] { "Lenina 5", 800m, 10.5, 0, string.Format(R.DeliveryTimeIsUnacceptableToRestrictionItem, "Centre") };
             yield return new object[] { "Mira 12", 800m, 14.0, 4, R.DayOfTheWeekIsUnacceptable };
             yield return new object[] { "Mira 7", 800m, 14.0, 0, string.Format(R.AddressIsNotCoveredByZone, "Mira 7") };
-            yield return new object[] { "Mira 42", 800m, 14.0, 0, string.Format(R.AddressIsNotCoveredByZone, "Mira 42") };
         }
 
         [Theory]

@@ -19,9 +19,6 @@ namespace Brarovo.Front.StandIn.Delivery
         // The server cannot be reached.
         public bool Offline { get; set; }
 
-        // The server fails with an error.
-        public bool Failing { get; set; }
-
         // The server answers, but its geocoder reports an error.
         public bool GeocoderError { get; set; }
 
@@ -29,8 +26,6 @@ namespace Brarovo.Front.StandIn.Delivery
         {
             if (Offline)
                 throw new ServiceConnectionException("Geocoding server is unreachable");
-            if (Failing)
-                throw new ServiceException("Geocoding server failed");
             if (GeocoderError)
                 return new DeliveryGeocodeResponse { Error = true };
             if (point == null && (address == null || !Gazetteer.TryGetValue(address, out point)))

@@ -21,9 +21,6 @@ namespace Brarovo.Front.DeliveryRestrictions.Restrictions
 		//Доставочный терминал
 		internal Guid? DeliveryTerminalId { get; }
 
-		//Ресторан
-		internal Guid? DepartmentId { get; }
-
 		//Идентификатор адреса во внешнем сервисе
 		[CanBeNull]
 		internal string AddressId { get; }
@@ -37,13 +34,12 @@ namespace Brarovo.Front.DeliveryRestrictions.Restrictions
 		internal string DeliveryRestrictionsRequestHash { get; set; }
 
 		//Конструктор
-		CheckConditionResult(bool allow, string error, long deliveryDurationInMinutes, Guid? deliveryTerminalId, Guid? departmentId, string addressId, OrderLocation location)
+		CheckConditionResult(bool allow, string error, long deliveryDurationInMinutes, Guid? deliveryTerminalId, string addressId, OrderLocation location)
 		{
 			Allow = allow;
 			Error = error;
 			DeliveryDurationInMinutes = deliveryDurationInMinutes;
 			DeliveryTerminalId = deliveryTerminalId;
-			DepartmentId = departmentId;
 			AddressId = addressId;
 			Location = location;
 		}
@@ -52,28 +48,28 @@ namespace Brarovo.Front.DeliveryRestrictions.Restrictions
 		[NotNull]
 		internal static CheckConditionResult CreateAllow(long deliveryDurationInMinutes, [CanBeNull] string warning = null)
 		{
-			return new CheckConditionResult(true, warning, deliveryDurationInMinutes, null, null, null, null);
+			return new CheckConditionResult(true, warning, deliveryDurationInMinutes, null, null, null);
 		}
 
 		//Разрешить доставку складом
 		[NotNull]
 		internal static CheckConditionResult CreateAllow([NotNull] IDeliveryRestrictionItem item, long deliveryDurationInMinutes)
 		{
-			return new CheckConditionResult(true, null, deliveryDurationInMinutes, item.DeliveryTerminalId, item.DepartmentId, null, null);
+			return new CheckConditionResult(true, null, deliveryDurationInMinutes, item.DeliveryTerminalId, null, null);
 		}
 
 		//Разрешить доставку терминалом, назначенным внешним сервисом
 		[NotNull]
 		internal static CheckConditionResult CreateAllow(Guid? deliveryTerminalId, long deliveryDurationInMinutes, [CanBeNull] string addressId, [CanBeNull] OrderLocation location)
 		{
-			return new CheckConditionResult(true, null, deliveryDurationInMinutes, deliveryTerminalId, null, addressId, location);
+			return new CheckConditionResult(true, null, deliveryDurationInMinutes, deliveryTerminalId, addressId, location);
 		}
 
 		//Отказать в доставке
 		[NotNull]
 		internal static CheckConditionResult Reject([CanBeNull] string error, long deliveryDurationInMinutes, [CanBeNull] string addressId = null, [CanBeNull] OrderLocation location = null)
 		{
-			return new CheckConditionResult(false, error, deliveryDurationInMinutes, null, null, addressId, location);
+			return new CheckConditionResult(false, error, deliveryDurationInMinutes, null, addressId, location);
 		}
 	}
 }
