@@ -24,8 +24,6 @@ namespace Brarovo.Card.Service
             this.store = store;
         }
 
-        public CardStore Store => store;
-
         public Accessor GetAccessor(string cardExternalId)
         {
             var card = FindCard(cardExternalId);

@@ -11,16 +11,10 @@ namespace Brarovo.Card.Service
 
         public CardServiceHost(CardStore store, int port)
         {
-            Service = new CardService(store);
-            Address = "http://127.0.0.1:" + port + "/braratroCard/POSService";
-            host = new ServiceHost(Service);
-            host.AddServiceEndpoint(typeof(IPOSService), new BasicHttpBinding { HostNameComparisonMode = HostNameComparisonMode.Exact }, Address);
+            host = new ServiceHost(new CardService(store));
+            host.AddServiceEndpoint(typeof(IPOSService), new BasicHttpBinding { HostNameComparisonMode = HostNameComparisonMode.Exact }, "http://127.0.0.1:" + port + "/braratroCard/POSService");
             host.Open();
         }
-
-        public CardService Service { get; private set; }
-
-        public string Address { get; private set; }
 
         public static IDisposable Start(string cardsFile, int port)
         {

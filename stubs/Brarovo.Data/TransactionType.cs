@@ -3,8 +3,6 @@ namespace Brarovo.Data
 {
     public enum TransactionType
     {
-        CASH,
         CARD,
-        CREDIT,
     }
 }

@@ -141,19 +141,9 @@ namespace Brarovo.Front.Localization.Resources
 	        get { return Localizer.GetStringFromResources("ErrorConfigZeroReplenishPrice"); }
         }
 
-        public static string ErrorNoCard
-        {
-	        get { return Localizer.GetStringFromResources("ErrorNoCard"); }
-        }
-
         public static string ErrorReplenishmentSum
         {
 	        get { return Localizer.GetStringFromResources("ErrorReplenishmentSum"); }
-        }
-
-        public static string ErrorOperationCode
-        {
-	        get { return Localizer.GetStringFromResources("ErrorOperationCode"); }
         }
 
         public static string GuestCameSuccessfull

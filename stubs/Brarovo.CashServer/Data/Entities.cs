@@ -122,10 +122,5 @@ namespace Brarovo.CashServer.Data
         public CookingPlaceType CookingPlaceType { get; set; }
 
         public IProductCategory Category { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }

@@ -45,8 +45,6 @@ namespace Brarovo.CashServer.PaymentSystem
     {
         object Cheque { get; }
 
-        void Process(IBaseOrderBuilder orderBuilder, ILockedObjectsToken token, ICafeSession cafeSession, IUser cashier, IOrderMultiSaver orderSaver);
-
         void Cancel(IBaseOrder order, ICafeSession cafeSession, IUser cashier);
 
         void Storno(IBaseOrder order, ICafeSession cafeSession, IUser cashier);
@@ -62,22 +60,13 @@ namespace Brarovo.CashServer.PaymentSystem
         {
         }
 
-        protected CardTransaction(DateTime created, PaymentSystem paymentSystem, CardTransactionType type, Guid sessionId, decimal sum)
+        protected CardTransaction(CardTransactionType type, decimal sum)
         {
-            Created = created;
-            PaymentSystem = paymentSystem;
             Type = type;
-            SessionId = sessionId;
             Sum = sum;
         }
 
-        public DateTime Created { get; private set; }
-
-        public PaymentSystem PaymentSystem { get; private set; }
-
         public CardTransactionType Type { get; private set; }
-
-        public Guid SessionId { get; private set; }
 
         public decimal Sum { get; private set; }
     }
@@ -121,11 +110,6 @@ namespace Brarovo.CashServer.PaymentSystem
 
         public virtual void CompleteOrderTransaction(IOrderPaymentTransaction orderPaymentTransaction)
         {
-        }
-
-        public void Process(IBaseOrderBuilder orderBuilder, ILockedObjectsToken token, ICafeSession cafeSession, IUser cashier, IOrderMultiSaver orderSaver)
-        {
-            ExecuteProcessingOperation(orderBuilder, token, cafeSession, cashier, orderSaver);
         }
 
         public void Cancel(IBaseOrder order, ICafeSession cafeSession, IUser cashier)
@@ -175,18 +159,10 @@ namespace Brarovo.CashServer.Services.Helpers
 {
     public interface IOrderPaymentTransaction
     {
-        Guid OrderId { get; }
     }
 
     public sealed class CardOrderTransaction : IOrderPaymentTransaction
     {
-        public CardOrderTransaction(Guid orderId)
-        {
-            OrderId = orderId;
-        }
-
-        public Guid OrderId { get; private set; }
-
         public string CardNumber { get; set; }
 
         public string CardTypeName { get; set; }

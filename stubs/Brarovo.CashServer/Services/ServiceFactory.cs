@@ -191,11 +191,6 @@ namespace Brarovo.CashServer.Services
         {
             parsers.Add(parser);
         }
-
-        public List<ICardInfo> Parse(string track)
-        {
-            return parsers.Select(p => p.Parse(track)).Where(c => c != null).ToList();
-        }
     }
 
     public interface IGuestInfoProvider
@@ -255,12 +250,6 @@ namespace Brarovo.CashServer.Services
 
     public sealed class OrderType
     {
-        public OrderType(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
     }
 
     public sealed class OrdersService
@@ -279,12 +268,12 @@ namespace Brarovo.CashServer.Services
 
         public OrderType TryGetDefaultOrderType()
         {
-            return new OrderType("Обычный заказ");
+            return new OrderType();
         }
 
         public void AddGuest(IBaseOrderBuilder order, string name)
         {
-            order.Guests.Add(new Guest(name));
+            order.Guests.Add(new Guest());
         }
 
         public void AddItem(IBaseOrderBuilder order, IOrderItem item)
@@ -299,14 +288,12 @@ namespace Brarovo.CashServer.Services
 
         public void SetDeliverTime(IServiceOrderItemBuilder item, DateTime time, bool print)
         {
-            ((ServiceOrderItemBuilder)item).DeliverTime = time;
         }
 
         public void Bill(IBaseOrderBuilder order, IUser user, object backgroundRunner, ILockedObjectsToken token)
         {
             if (!order.Items.Any())
                 throw new BillOperationException("Заказ пуст");
-            ((Order)order).Billed = true;
             order.ToBaseOrder().Save(token);
         }
 
@@ -318,7 +305,7 @@ namespace Brarovo.CashServer.Services
 
     public sealed class LocalDevices
     {
-        public ICashRegister DefaultCashRegister { get; set; } = new CashRegister("ФР 1");
+        public ICashRegister DefaultCashRegister { get; set; } = new CashRegister();
     }
 
     public sealed class CafeSessions
@@ -348,7 +335,7 @@ namespace Brarovo.CashServer.Services
 
     public sealed class Users
     {
-        public UserSession ActiveSession { get; set; } = new UserSession(new User("Кассир"));
+        public UserSession ActiveSession { get; set; } = new UserSession(new User());
     }
 
     public sealed class LocalTransactionManager

@@ -12,10 +12,5 @@ namespace Brarovo.Framework.Common
         public TFirst First { get; set; }
 
         public TSecond Second { get; set; }
-
-        public override string ToString()
-        {
-            return "(" + First + ", " + Second + ")";
-        }
     }
 }

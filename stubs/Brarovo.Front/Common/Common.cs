@@ -115,11 +115,8 @@ namespace Brarovo.Front.Model
     {
         public static ModelFactoryBase Instance { get; } = new ModelFactoryBase();
 
-        public int OrdersUpdates { get; private set; }
-
         public void UpdateOrders()
         {
-            OrdersUpdates++;
         }
     }
 }

@@ -26,18 +26,13 @@ namespace Brarovo.Front.Controllers
 
     public sealed class MainControllerInstance
     {
-        private int stopDisablers;
-
         public static MainControllerInstance Instance { get; } = new MainControllerInstance();
 
         public bool StopRequested { get; set; }
 
-        public bool IsServerStoppingDisabled => stopDisablers > 0;
-
         public IDisposable DisableServerStopping()
         {
-            System.Threading.Interlocked.Increment(ref stopDisablers);
-            return Disposable.Create(() => System.Threading.Interlocked.Decrement(ref stopDisablers));
+            return Disposable.Empty;
         }
     }
 

@@ -19,8 +19,6 @@ namespace Brarovo.Front.Main.MVC
 
         public Dictionary<string, KeyValuePair<Type, PluginConfigPageRequirements>> PluginScreens { get; } = new Dictionary<string, KeyValuePair<Type, PluginConfigPageRequirements>>();
 
-        public List<OrdersPaymentInfo> CashPages { get; } = new List<OrdersPaymentInfo>();
-
         public IMessageBox MessageBox => this;
 
         public object BackgroundRunner { get; } = new object();
@@ -52,7 +50,6 @@ namespace Brarovo.Front.Main.MVC
 
         public bool TryNavigateToCashPage(OrdersPaymentInfo paymentInfo)
         {
-            CashPages.Add(paymentInfo);
             return true;
         }
 

@@ -39,18 +39,13 @@ namespace Brarovo.Front.Views.Cheques
 {
     public sealed class ChequeCommonData
     {
-        public DateTime PrintTime { get; } = DateTime.Now;
-
-        public string CashRegisterName { get; set; }
     }
 
     public static class ChequeTemplates
     {
-        public static bool UseRazorTemplates { get; set; }
-
         public static XElement GetBraratroCardShortChequeMarkup(Lazy<IBraratroCardShort> xsltModel, Lazy<IBraratroCardShortCheque> razorModel)
         {
-            IBraratroCardShort model = UseRazorTemplates ? razorModel.Value : xsltModel.Value;
+            var model = xsltModel.Value;
             var doc = new XElement("doc",
                 new XElement("f1", "braratroCard: " + model.OperationName),
                 Pair("Карта", model.CardNumber),

@@ -17,7 +17,6 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Cards
             Owner = owner;
             State = state;
             Operations = operations.ToList();
-            CardAccountSum = cardAccountSum;
         }
 
         public string Track { get; private set; }
@@ -27,9 +26,6 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Cards
         public ActivityStatus State { get; private set; }
 
         public List<BraratroCardServiceDescr> Operations { get; private set; }
-
-        /// <summary>Сумма лимитов услуг, совместимых с типами оплаты, или null, если хоть одна из них без лимита.</summary>
-        public decimal? CardAccountSum { get; private set; }
 
         public override string ToString()
         {

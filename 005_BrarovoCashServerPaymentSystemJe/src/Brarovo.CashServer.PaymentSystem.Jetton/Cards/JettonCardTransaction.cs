@@ -10,7 +10,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Cards
         public JettonCardTransaction() { }
 
         public JettonCardTransaction(DateTime created, PaymentSystem paymentSystem, CardTransactionType type, Guid sessionId, decimal sum, JettonCard card)
-            : base(created, paymentSystem, type, sessionId, sum)
+            : base(type, sum)
         {
             Card = card;
         }

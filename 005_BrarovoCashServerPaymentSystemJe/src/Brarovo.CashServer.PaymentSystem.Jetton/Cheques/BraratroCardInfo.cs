@@ -52,12 +52,9 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Cheques
         public BraratroCardShort(BraratroCardInfo braratroCard, ChequeCommonData commonData)
         {
             BraratroCard = braratroCard;
-            CommonData = commonData;
         }
 
         public BraratroCardInfo BraratroCard { get; private set; }
-
-        public ChequeCommonData CommonData { get; private set; }
 
         public string OperationName => BraratroCard.Type.ToString();
 

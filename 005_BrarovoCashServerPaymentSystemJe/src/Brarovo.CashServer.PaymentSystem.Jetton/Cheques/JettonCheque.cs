@@ -87,7 +87,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Cheques
             if (failed && !printErrors)
                 return;
             var register = cashRegister ?? ServiceFactory.Instance.LocalDevices.DefaultCashRegister;
-            var commonData = new ChequeCommonData { CashRegisterName = register.Name };
+            var commonData = new ChequeCommonData();
             var info = new Razor.BraratroCardInfo(Type, RequestId.ToString(), CardOwner, CardNumber, ErrorString, OperationId, Amount, ChequeRows, HostTime);
             var markup = ChequeTemplates.GetBraratroCardShortChequeMarkup(
                 new Lazy<IBraratroCardShort>(() => new BraratroCardShort(info, commonData)),

@@ -10,41 +10,20 @@ namespace Brarovo.CashServer.Services.Data
 {
     public interface IUser
     {
-        Guid Id { get; }
-
-        string Name { get; }
     }
 
     public sealed class User : IUser
     {
-        public User(string name)
-        {
-            Id = Guid.NewGuid();
-            Name = name;
-        }
-
-        public Guid Id { get; private set; }
-
-        public string Name { get; private set; }
     }
 
     public interface ICashRegister
     {
-        string Name { get; }
-
         void Print(XElement markup, bool wait);
     }
 
     public sealed class CashRegister : ICashRegister
     {
         private readonly List<XElement> printed = new List<XElement>();
-
-        public CashRegister(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
 
         public List<XElement> Printed { get { lock (printed) return new List<XElement>(printed); } }
 

@@ -8,7 +8,5 @@ namespace Brarovo.Front.Api.Data.Cheques
     public class CashCheque
     {
         public XElement BeforeCheque { get; set; }
-
-        public XElement AfterCheque { get; set; }
     }
 }

@@ -36,7 +36,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI.Validators
     {
         public override bool CheckDialog(CardDialogModel model)
         {
-            return model.Card != null || Fail(JettonLocalResources.ErrorNoCard);
+            return model.Card != null || Fail(PaymentSystemLocalResources.HintSlideCard);
         }
     }
 
@@ -67,7 +67,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI.Validators
             }
             catch (FormatException)
             {
-                return Fail(JettonLocalResources.ErrorOperationCode);
+                return Fail(JettonLocalResources.UnableToFindOperationMessage);
             }
         }
     }

@@ -57,29 +57,14 @@ namespace Brarovo.CashServer.Services.Data.Orders
 
     public sealed class Guest
     {
-        public Guest(string name)
-        {
-            Id = Guid.NewGuid();
-            Name = name;
-        }
-
-        public Guid Id { get; private set; }
-
-        public string Name { get; private set; }
+        public Guid Id { get; } = Guid.NewGuid();
     }
 
     public sealed class AppliedDiscounts
     {
-        private readonly Dictionary<IOrderItem, decimal> sums = new Dictionary<IOrderItem, decimal>();
-
-        public void Set(IOrderItem item, decimal sum)
-        {
-            sums[item] = sum;
-        }
-
         public decimal GetDiscountSumFor(IOrderItem item)
         {
-            return sums.TryGetValue(item, out var sum) ? sum : 0m;
+            return 0m;
         }
     }
 
@@ -128,8 +113,6 @@ namespace Brarovo.CashServer.Services.Data.Orders
 
         public List<Guest> Guests { get; private set; }
 
-        public bool Billed { get; set; }
-
         public int SaveCount { get; private set; }
 
         public void AddItem(IOrderItem item)
@@ -158,29 +141,14 @@ namespace Brarovo.CashServer.Services.Data.Orders
     {
         public OrdersPaymentInfo(IBaseOrderEntity order, OrderSplitInfo splitInfo)
         {
-            Order = order;
-            SplitInfo = splitInfo;
         }
-
-        public IBaseOrderEntity Order { get; private set; }
-
-        public OrderSplitInfo SplitInfo { get; private set; }
     }
 
     public sealed class OrderSplitInfo
     {
         public OrderSplitInfo(ICashRegister cashRegister, string taxationSystem, bool isPrepay)
         {
-            CashRegister = cashRegister;
-            TaxationSystem = taxationSystem;
-            IsPrepay = isPrepay;
         }
-
-        public ICashRegister CashRegister { get; private set; }
-
-        public string TaxationSystem { get; private set; }
-
-        public bool IsPrepay { get; private set; }
     }
 }
 
@@ -234,18 +202,12 @@ namespace Brarovo.CashServer.Services.EntityBuilders.Orders
         {
             Id = id;
             Dish = dish;
-            Containers = containers;
-            PaymentSystem = paymentSystem;
             Data = data;
         }
 
         public Guid Id { get; private set; }
 
         public Product Dish { get; private set; }
-
-        public System.Collections.ObjectModel.ReadOnlyCollection<IContainer> Containers { get; private set; }
-
-        public PaymentSystem.PaymentSystem PaymentSystem { get; private set; }
 
         public IServiceOrderItemData Data { get; private set; }
 
@@ -268,8 +230,6 @@ namespace Brarovo.CashServer.Services.EntityBuilders.Orders
         public Guid GuestId { get; set; }
 
         public DateTime? CookingStartTime { get; set; }
-
-        public DateTime? DeliverTime { get; set; }
 
         public int ServeGroupNumber { get; set; }
 
