@@ -86,7 +86,6 @@ namespace Brarovo.Card.Service
                 {
                     Name = s.Name,
                     Value = s.Balance.Value,
-                    Additional = s.UsesLeft != null ? new[] { "Осталось использований: " + s.UsesLeft.Value } : null,
                 }).ToArray(),
             };
         }

@@ -33,7 +33,7 @@ namespace Brarovo.CashServer.StandIn.Jetton
         private readonly Assembly plugin;
         private object context;
 
-        public JettonHost(Assembly plugin, string homePath, int cardServicePort, string configXml = null)
+        public JettonHost(Assembly plugin, string homePath, int cardServicePort)
         {
             this.plugin = plugin;
             ServiceFactory.Reset();
@@ -42,7 +42,7 @@ namespace Brarovo.CashServer.StandIn.Jetton
             Directory.CreateDirectory(homePath);
             // The plugin's settings point it at this machine.
             File.WriteAllText(Path.Combine(homePath, "braratroCard.front.config.xml"),
-                configXml ?? "<Config><ConnectionPosServer>127.0.0.1</ConnectionPosServer><BraratroCardInfoInCashCheque>true</BraratroCardInfoInCashCheque></Config>");
+                "<Config><ConnectionPosServer>127.0.0.1</ConnectionPosServer><BraratroCardInfoInCashCheque>true</BraratroCardInfoInCashCheque></Config>");
             plugin.GetType("Brarovo.Card.Presentation.POSServiceClient", true)
                 .GetProperty("DefaultAddress").SetValue(null, "http://localhost:" + cardServicePort + "/braratroCard/POSService");
             FrontCorporatedProperties.Instance.DepartmentCode = DepartmentCode;

@@ -15,15 +15,12 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Cards
         public BraratroCardBonus(string serviceId, string serviceName, BraratroCard card, decimal? maxLimit)
         {
             ServiceId = serviceId;
-            ServiceName = serviceName;
             Card = card;
             MaxLimit = maxLimit;
             RequestId = GuidGenerator.Next();
         }
 
         public string ServiceId { get; private set; }
-
-        public string ServiceName { get; private set; }
 
         public BraratroCard Card { get; private set; }
 
@@ -32,13 +29,11 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Cards
 
         public Guid RequestId { get; private set; }
 
-        public JettonCheque Cheque { get; private set; }
-
         public override void Apply(IBaseOrder order, decimal sum)
         {
             var amount = MaxLimit.HasValue ? Math.Min(sum, MaxLimit.Value) : sum;
-            Cheque = new JettonCheque(RequestId, JettonConfig.Instance.ChequeAmount, JettonConfig.Instance.PrintErrors, BraratroCardChequeTypes.Bonus);
-            JettonPluginContext.Service.Bonus(ServiceId, RequestId, Card.Track, amount, Cheque, order);
+            var cheque = new JettonCheque(RequestId, JettonConfig.Instance.ChequeAmount, JettonConfig.Instance.PrintErrors, BraratroCardChequeTypes.Bonus);
+            JettonPluginContext.Service.Bonus(ServiceId, RequestId, Card.Track, amount, cheque, order);
         }
 
         public override void Cancel()

@@ -15,19 +15,15 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Cheques
         public BraratroCardInfo(BraratroCardChequeTypes type, string requestId, string owner, string number, string error, string operationId, decimal amount, List<BraratroCardRow> rows, DateTime hostTime)
         {
             Type = type;
-            RequestId = requestId;
             Owner = owner;
             Number = number;
             Error = error;
             OperationId = operationId;
             Amount = amount;
             Rows = rows;
-            HostTime = hostTime;
         }
 
         public BraratroCardChequeTypes Type { get; private set; }
-
-        public string RequestId { get; private set; }
 
         public string Owner { get; private set; }
 
@@ -40,8 +36,6 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Cheques
         public decimal Amount { get; private set; }
 
         public List<BraratroCardRow> Rows { get; private set; }
-
-        public DateTime HostTime { get; private set; }
     }
 
     /// <summary>

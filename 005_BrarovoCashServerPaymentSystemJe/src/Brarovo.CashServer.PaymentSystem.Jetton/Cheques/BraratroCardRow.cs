@@ -1,7 +1,7 @@
 namespace Brarovo.CashServer.PaymentSystem.Jetton.Cheques
 {
     /// <summary>
-    /// Строка чека braratroCard: остаток (значение) услуги карты и пояснения к нему.
+    /// Строка чека braratroCard: остаток (значение) услуги карты.
     /// </summary>
     public sealed class BraratroCardRow
     {
@@ -11,13 +11,10 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Cheques
         {
             Name = name;
             Value = value;
-            Additional = additional;
         }
 
         public string Name { get; private set; }
 
         public decimal Value { get; private set; }
-
-        public string Additional { get; private set; }
     }
 }
