@@ -9,16 +9,14 @@ namespace Brarovo.VideoUtils
 {
     public class ProcessedRequestResult
     {
-        public static readonly ProcessedRequestResult Unprocessed = new ProcessedRequestResult(false, false);
-        public static readonly ProcessedRequestResult ProcessedAndClose = new ProcessedRequestResult(true, true);
+        public static readonly ProcessedRequestResult Unprocessed = new ProcessedRequestResult(false);
+        public static readonly ProcessedRequestResult ProcessedAndClose = new ProcessedRequestResult(true);
 
-        private ProcessedRequestResult(bool processed, bool closeStream)
+        private ProcessedRequestResult(bool closeStream)
         {
-            Processed = processed;
             CloseStream = closeStream;
         }
 
-        public bool Processed { get; private set; }
         public bool CloseStream { get; private set; }
     }
 

@@ -62,7 +62,7 @@ namespace Brarovo.beldaVia.Tests
             StorageFileInfo current = null;
             for (int i = 0; i < 100 && (current == null || current.VideoData.BClosed); i++, Thread.Sleep(100))
                 current = Storage.Instance.GetFileInfoForDateTime(driver, DateTime.Now.AddHours(-1), DateTime.Now, false).Last();
-            Thread.Sleep(1000);
+            for (int i = 0; i < 100 && !File.Exists(current.FileName); i++) Thread.Sleep(100);
             File.Delete(current.FileName);
             driver.ChangeFile();
             Assert.True(TestEnv.Smtp.WaitFor("RCPT TO:<admin@video.local>"));

@@ -186,7 +186,7 @@ namespace Brarovo.beldaVia
 					catch (IOException e)
 					{
 						var socketException = e.InnerException as SocketException;
-						if (socketException != null && (socketException.ErrorCode == 10060 || socketException.SocketErrorCode == SocketError.WouldBlock))
+						if (socketException != null && (socketException.ErrorCode == 10060 || socketException.ErrorCode == 10035))
 						{
 							i = 0;
 							Log.Debug("Receive timeout, stop reading");

@@ -31,7 +31,7 @@ namespace Brarovo.beldaVia.VideoProtocol
                 var agenCurFileName = string.Format("agent-{0:yyyy-MM-dd}" + ".log", DateTime.Now);
                 CopyFile(curDir, agenCurFileName, tmpDir);
                 CopyFile(logDir, "agent-host" + ".log", tmpDir);
-                CopyFile(logDir, BeldaViaServer.LogFileNameEncoder + ".log", tmpDir);
+                CopyFile(logDir, "braratro-evtatix-encoder" + ".log", tmpDir);
                 CopyFile(logDir, "ifsf" + ".log", tmpDir);
                 fileName = Path.Combine(logDir, $"FullAgentLog_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}" + ".zip");
                 if (File.Exists(fileName)) File.Delete(fileName);
