@@ -78,12 +78,6 @@ namespace Brarovo.CashServer.Data
 
     public sealed class CookingPlace : ServerEntity
     {
-        public CookingPlace(Guid id, RestaurantSection section) : base(id)
-        {
-            Section = section;
-        }
-
-        public RestaurantSection Section { get; private set; }
     }
 
     public sealed class CookingPlaceType : ServerEntity
@@ -91,17 +85,13 @@ namespace Brarovo.CashServer.Data
         public CookingPlaceType(Guid id, string name) : base(id)
         {
             Name = name;
-            Places = new List<CookingPlace>();
         }
 
         public string Name { get; private set; }
 
-        public List<CookingPlace> Places { get; private set; }
-
         public (CookingPlace, IList<CookingPlace>) GetCookingPlace(RestaurantSection section, Product dish)
         {
-            var main = Places.Find(p => p.Section == section) ?? (Places.Count > 0 ? Places[0] : null);
-            return (main, Places.FindAll(p => p != main));
+            return (null, new List<CookingPlace>());
         }
     }
 

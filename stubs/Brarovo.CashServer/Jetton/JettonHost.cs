@@ -50,7 +50,6 @@ namespace Brarovo.CashServer.StandIn.Jetton
 
             var entities = ServiceFactory.Instance.ServerEntities;
             var cookingPlaceType = new CookingPlaceType(Guid.NewGuid(), "Бар");
-            cookingPlaceType.Places.Add(new CookingPlace(Guid.NewGuid(), ServiceFactory.Instance.Orders.Section));
             Category = new ProductCategory(Guid.NewGuid(), "Напитки");
             PaymentSystem = new PaymentSystem.PaymentSystem(Guid.NewGuid(), "jetton")
             {

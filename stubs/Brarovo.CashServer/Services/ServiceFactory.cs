@@ -292,9 +292,6 @@ namespace Brarovo.CashServer.Services
 
         public void Bill(IBaseOrderBuilder order, IUser user, object backgroundRunner, ILockedObjectsToken token)
         {
-            if (!order.Items.Any())
-                throw new BillOperationException("Заказ пуст");
-            order.ToBaseOrder().Save(token);
         }
 
         public List<string> GetOrderTaxationSystems(IBaseOrderBuilder order)

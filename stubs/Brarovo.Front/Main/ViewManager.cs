@@ -1,9 +1,7 @@
 // Stand-in for the Front's main MVC (Brarovo.Front.Main.MVC[.States]): the view manager, which records what it
-// is asked to show (message boxes, plugin screens, the cash page), and the screen and popup states.
+// is asked to show (message boxes, plugin screens), and the screen and popup states.
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Reactive.Disposables;
 using Brarovo.CashServer.Services.Data.Orders;
 using Brarovo.Front.Common.Ui.MvcFramework;
 using Brarovo.Front.Controllers;
@@ -88,10 +86,8 @@ namespace Brarovo.Front.Main.MVC.States
         }
     }
 
-    public abstract class ScreenState : IScreenState, IDisposable
+    public abstract class ScreenState : IScreenState
     {
-        private readonly CompositeDisposable disposables = new CompositeDisposable();
-
         public View View { get; protected set; }
 
         protected ViewFactory ViewFactory { get; } = new ViewFactory();
@@ -105,20 +101,12 @@ namespace Brarovo.Front.Main.MVC.States
 
         protected T AddDisposable<T>(T disposable) where T : IDisposable
         {
-            disposables.Add(disposable);
             return disposable;
-        }
-
-        public void Dispose()
-        {
-            disposables.Dispose();
         }
     }
 
-    public abstract class PopupState<T> : IDisposable
+    public abstract class PopupState<T>
     {
-        private readonly CompositeDisposable disposables = new CompositeDisposable();
-
         protected ModelFactory ModelFactory { get; } = new ModelFactory();
 
         protected IInputObservable InputEvents { get; set; }
@@ -139,13 +127,7 @@ namespace Brarovo.Front.Main.MVC.States
 
         protected TDisposable AddDisposable<TDisposable>(TDisposable disposable) where TDisposable : IDisposable
         {
-            disposables.Add(disposable);
             return disposable;
-        }
-
-        public void Dispose()
-        {
-            disposables.Dispose();
         }
     }
 }
