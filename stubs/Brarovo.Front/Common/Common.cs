@@ -12,7 +12,6 @@ namespace Brarovo.Front.Common
         public enum DialogResult
         {
             OK,
-            Cancel,
         }
     }
 }
@@ -91,7 +90,6 @@ namespace Brarovo.Front.Common.Ui.MvcFramework.ModelInterfaces.ValueInput
     public enum NumberValueInputModelMode
     {
         InputNumber,
-        InputMoney,
     }
 
     public interface INumberValueInputModel : IDisposable
