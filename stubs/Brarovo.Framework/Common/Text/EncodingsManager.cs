@@ -12,12 +12,10 @@ namespace Brarovo.Framework.Common.Text
         {
             try
             {
-                int number;
-                if (int.TryParse(codePage, out number))
-                    return Encoding.GetEncoding(number);
-
                 // Java names the code pages "CpNNN"; .NET knows them by their number.
-                if (codePage.StartsWith("Cp", StringComparison.OrdinalIgnoreCase) && int.TryParse(codePage.Substring(2), out number))
+                var digits = codePage.StartsWith("Cp", StringComparison.OrdinalIgnoreCase) ? codePage.Substring(2) : codePage;
+                int number;
+                if (int.TryParse(digits, out number))
                     return Encoding.GetEncoding(number);
 
                 return Encoding.GetEncoding(codePage);
