@@ -34,7 +34,7 @@ namespace Brarovo.CashServer.Devices.Printers.Tests
   {
     private static readonly byte[] Job = { 0x1B, 0x40, 0x97, 0xA5, 0xAA, 0x0A };
 
-    private static PortWriterDriverSettings Port(string type, int number, string flowControl = "NONE", string javaDriver = "EpsonTMU220Driver")
+    private static PortWriterDriverSettings Port(string type, int number, string flowControl = "NONE")
     {
       return new PortWriterDriverSettings
       {
@@ -42,7 +42,7 @@ namespace Brarovo.CashServer.Devices.Printers.Tests
         PortNumber = number,
         BaudRate = 9600,
         FlowControl = flowControl == "HARDWARE" ? SerialPortFlowControl.HARDWARE : SerialPortFlowControl.NONE,
-        JavaDriver = javaDriver,
+        JavaDriver = "EpsonTMU220Driver",
       };
     }
 
