@@ -1,5 +1,6 @@
 // Stand-in for the maker's log4net.Appender.ZippedRollingFileAppender (Brarovo framework): a rolling file
 // appender that zips every rolled file beside the live one and keeps only the newest maxFilesCount zips.
+using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -12,17 +13,11 @@ namespace log4net.Appender
 
         public ZippedRollingFileAppender(bool byDay, int maxFilesCount)
         {
+            if (!byDay)
+                throw new NotSupportedException("Only rolling by day is stood in for: no caller rolls by size.");
             this.maxFilesCount = maxFilesCount;
-            if (byDay)
-            {
-                RollingStyle = RollingMode.Date;
-                DatePattern = ".yyyy-MM-dd";
-            }
-            else
-            {
-                RollingStyle = RollingMode.Size;
-                MaxSizeRollBackups = maxFilesCount;
-            }
+            RollingStyle = RollingMode.Date;
+            DatePattern = ".yyyy-MM-dd";
         }
 
         // Called when the appender is activated and again after every roll, once the rolled file is closed.
