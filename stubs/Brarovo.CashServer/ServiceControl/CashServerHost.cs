@@ -63,7 +63,7 @@ namespace Brarovo.CashServer.StandIn.ServiceControl
         {
             lock (notifications)
             {
-                notifications.RemoveAll(n => n.At < DateTime.UtcNow.AddSeconds(-10));
+                DropOldNotifications();
                 notifications.Add(new HostNotification { Sequence = ++sequence, Kind = kind, Text = text, Arguments = arguments, State = serverState, Timeout = timeout, At = DateTime.UtcNow });
             }
         }
@@ -72,8 +72,15 @@ namespace Brarovo.CashServer.StandIn.ServiceControl
         {
             lock (notifications)
             {
-                return notifications.Where(n => n.Sequence > afterSequence && n.At > DateTime.UtcNow.AddSeconds(-10)).ToList();
+                DropOldNotifications();
+                return notifications.Where(n => n.Sequence > afterSequence).ToList();
             }
+        }
+
+        // a notification is kept 10 s, so that a client (re)connecting later is not shown stale ones
+        private void DropOldNotifications()
+        {
+            notifications.RemoveAll(n => n.At <= DateTime.UtcNow.AddSeconds(-10));
         }
 
         public HostStatus GetStatus()
