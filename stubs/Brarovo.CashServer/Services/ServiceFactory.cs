@@ -403,9 +403,10 @@ namespace Brarovo.CashServer.Services.Extensions
             return order.Payments.Where(p => p.Prepay);
         }
 
+        // The stand-in's order items have no children (modifiers): the items are all there is.
         public static IEnumerable<IOrderItem> WithIncludedChildren(this IEnumerable<IOrderItem> items)
         {
-            return items.SelectMany(i => new[] { i }.Concat(i.Children.WithIncludedChildren()));
+            return items;
         }
 
         public static CookingPlaceType GetCookingPlaceType(this Product dish)

@@ -2,7 +2,6 @@
 // one order class that is both the builder and the saved entity, its items, guests, discounts and payments.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Brarovo.CashServer.Data;
 using Brarovo.CashServer.EntityBuilders.Orders;
 using Brarovo.CashServer.PaymentSystem;
@@ -24,8 +23,6 @@ namespace Brarovo.CashServer.Services.Data.Orders
         decimal Amount { get; }
 
         decimal? FixedPrice { get; }
-
-        IEnumerable<IOrderItem> Children { get; }
     }
 
     public interface IServiceOrderItem : IOrderItem
@@ -51,8 +48,6 @@ namespace Brarovo.CashServer.Services.Data.Orders
         public decimal Amount { get; private set; }
 
         public decimal? FixedPrice { get; set; }
-
-        public IEnumerable<IOrderItem> Children => Enumerable.Empty<IOrderItem>();
     }
 
     public sealed class Guest
@@ -232,7 +227,5 @@ namespace Brarovo.CashServer.Services.EntityBuilders.Orders
         public DateTime? CookingStartTime { get; set; }
 
         public int ServeGroupNumber { get; set; }
-
-        public IEnumerable<IOrderItem> Children => Enumerable.Empty<IOrderItem>();
     }
 }
