@@ -1,5 +1,5 @@
 // Stand-in for the braratroCard card service's database: organizations, the organization-wide service catalog and
-// the cards with their services (balances, uses left); read from and written to XML.
+// the cards with their services (balances, uses left); read from XML.
 using System;
 using System.Collections.Generic;
 using System.IO;

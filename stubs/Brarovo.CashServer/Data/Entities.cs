@@ -41,7 +41,7 @@ namespace Brarovo.CashServer.Data
 
     public abstract class FrontEntity
     {
-        public Guid Id { get; set; } = Guid.NewGuid();
+        public Guid Id { get; } = Guid.NewGuid();
     }
 
     public interface IRmsAssignable<in T>
@@ -109,7 +109,7 @@ namespace Brarovo.CashServer.Data
 
         public decimal SalePrice { get; set; }
 
-        public CookingPlaceType CookingPlaceType { get; set; }
+        public CookingPlaceType CookingPlaceType { get; private set; }
 
         public IProductCategory Category { get; private set; }
     }

@@ -67,7 +67,6 @@ namespace Brarovo.CashServer.PaymentSystem
         public NonCashPaymentType(Guid id, string name, PaymentSystem paymentSystem) : base(id, name)
         {
             PaymentSystem = paymentSystem;
-            ChecksNumber = 1;
         }
 
         public bool HasNominal { get; set; }

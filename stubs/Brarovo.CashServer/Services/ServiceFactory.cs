@@ -140,7 +140,7 @@ namespace Brarovo.CashServer.Services
 
     public sealed class CashServerConfig
     {
-        public CultureInfo LocalizationCultureInfo { get; set; } = CultureInfo.GetCultureInfo("ru-RU");
+        public CultureInfo LocalizationCultureInfo { get; } = CultureInfo.GetCultureInfo("ru-RU");
     }
 
     public sealed class PaymentActions
@@ -254,7 +254,7 @@ namespace Brarovo.CashServer.Services
 
     public sealed class OrdersService
     {
-        public RestaurantSection Section { get; set; } = new RestaurantSection(Guid.NewGuid(), "Зал");
+        public RestaurantSection Section { get; } = new RestaurantSection(Guid.NewGuid(), "Зал");
 
         public decimal GetExcludedVatSumForOrderEntry(IOrderItem item, IBaseOrder order, AppliedDiscounts discounts, Dictionary<IOrderItem, OrderItemPrice> prices)
         {
@@ -302,7 +302,7 @@ namespace Brarovo.CashServer.Services
 
     public sealed class LocalDevices
     {
-        public ICashRegister DefaultCashRegister { get; set; } = new CashRegister();
+        public ICashRegister DefaultCashRegister { get; } = new CashRegister();
     }
 
     public sealed class CafeSessions
@@ -332,7 +332,7 @@ namespace Brarovo.CashServer.Services
 
     public sealed class Users
     {
-        public UserSession ActiveSession { get; set; } = new UserSession(new User());
+        public UserSession ActiveSession { get; } = new UserSession(new User());
     }
 
     public sealed class LocalTransactionManager

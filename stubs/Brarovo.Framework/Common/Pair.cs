@@ -9,8 +9,8 @@ namespace Brarovo.Framework.Common
             Second = second;
         }
 
-        public TFirst First { get; set; }
+        public TFirst First { get; private set; }
 
-        public TSecond Second { get; set; }
+        public TSecond Second { get; private set; }
     }
 }

@@ -28,7 +28,7 @@ namespace Brarovo.Front.Controllers
     {
         public static MainControllerInstance Instance { get; } = new MainControllerInstance();
 
-        public bool StopRequested { get; set; }
+        public bool StopRequested { get; }
 
         public IDisposable DisableServerStopping()
         {
@@ -157,7 +157,7 @@ namespace Brarovo.Front.Controllers.Core
             Log = LogFactory.Instance.GetLogger(GetType());
         }
 
-        public static IViewManager ViewManager { get; set; } = new Main.MVC.ViewManager();
+        public static IViewManager ViewManager { get; } = new Main.MVC.ViewManager();
 
         public static ServiceFactory Services => ServiceFactory.Instance;
 
