@@ -28,9 +28,9 @@ namespace velvoBex.Net.UpgradeTool
             int upgraded = 0, deleted = 0;
             foreach (var typeDirectory in Directory.GetDirectories(args[0]).OrderBy(path => path, StringComparer.Ordinal))
             {
+                var entityType = Path.GetFileName(typeDirectory);
                 foreach (var file in Directory.GetFiles(typeDirectory, "*.xml").OrderBy(path => path, StringComparer.Ordinal))
                 {
-                    var entityType = Path.GetFileName(typeDirectory);
                     var name = Path.GetFileName(file);
                     try
                     {
