@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Brarovo.Card.Presentation;
 using Brarovo.Card.Service;
 using Brarovo.CashServer.StandIn.Jetton;
@@ -20,14 +18,10 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Tests
     {
         private readonly string home = Path.Combine(Path.GetTempPath(), "jetton-tests-" + Guid.NewGuid().ToString("N"));
         private readonly CardStore store = CardStore.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cards.xml"));
-        private readonly int port;
+        private readonly int port = JettonHost.FreePort();
 
         public HostFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
             StartCardService();
             Start();
         }

@@ -3,8 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Xml.Linq;
 using Brarovo.CashServer.Services;
@@ -18,7 +16,7 @@ namespace Brarovo.CashServer.StandIn.Jetton
             var exeDir = Path.GetDirectoryName(typeof(JettonCommand).Assembly.Location);
             var dir = Path.GetFullPath(args.Length > 1 ? args[1] : Path.Combine(exeDir, "..", "..", "..", "..", "Brarovo.Card.Service", "bin", "Debug", "net48"));
             var home = Path.Combine(Path.GetTempPath(), "jetton-" + Guid.NewGuid().ToString("N"));
-            var port = FreePort();
+            var port = JettonHost.FreePort();
             const string track = "7770001";
             var start = Assembly.LoadFrom(Path.Combine(dir, "Brarovo.Card.Service.dll")).GetType("Brarovo.Card.Service.CardServiceHost", true).GetMethod("Start");
             using ((IDisposable)start.Invoke(null, new object[] { Path.Combine(dir, "cards.xml"), port }))
@@ -47,15 +45,6 @@ namespace Brarovo.CashServer.StandIn.Jetton
             string error;
             var balance = provider.GetGuestBalance(track, out error);
             return balance == null ? "error: " + error : string.Join(", ", balance.Select(p => p.First + " = " + p.Second));
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

@@ -6,6 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using Brarovo.CashServer.Data;
@@ -142,6 +144,16 @@ namespace Brarovo.CashServer.StandIn.Jetton
         public void Dispose()
         {
             (context as IDisposable)?.Dispose();
+        }
+
+        /// <summary>A free port of 127.0.0.1 for the card service.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public static object Call(object target, string method, params object[] args)
