@@ -5,11 +5,12 @@ using Brarovo.Front.Api.Attributes;
 
 namespace Brarovo.Front.SamplePlugins
 {
-    // Runs until the Front asks the host to stop.
+    // Runs until the Front asks the host to stop; formats a number and a date in the terminal's culture.
     [PluginLicenseModuleId(21016)]
     public sealed class V9Plugin : Api.V9.IFrontPlugin
     {
-        public V9Plugin() => Api.V9.PluginContext.Log.Info($"V9Plugin started, culture={CultureInfo.CurrentCulture.Name}.");
+        public V9Plugin() => Api.V9.PluginContext.Log.Info(
+            $"V9Plugin started, culture={CultureInfo.CurrentCulture.Name}, {1234.5:N1}, {new System.DateTime(2024, 3, 1):d}.");
 
         public void Dispose() => Api.V9.PluginContext.Log.Info("V9Plugin disposed.");
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Xunit;
 
 namespace Brarovo.Front.Api.Host.Tests
@@ -67,7 +68,8 @@ namespace Brarovo.Front.Api.Host.Tests
 		[Fact]
 		public void PluginRunsInTheTerminalCulture()
 		{
-			Assert.Contains("V9Plugin started, culture=ru-RU.", runs.StoppedByFront.Log);
+			var ru = new CultureInfo("ru-RU");
+			Assert.Contains($"V9Plugin started, culture=ru-RU, {1234.5.ToString("N1", ru)}, {new DateTime(2024, 3, 1).ToString("d", ru)}.", runs.StoppedByFront.Log);
 			Assert.Contains("Terminal culture=en-US, UI culture=en-US.", runs.StoppedByPlugin.Log);
 		}
 
