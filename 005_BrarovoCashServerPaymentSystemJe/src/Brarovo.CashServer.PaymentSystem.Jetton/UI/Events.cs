@@ -9,5 +9,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI
     {
         /// <summary>Нажата кнопка OK диалога карты.</summary>
         public static event RoutedEventHandler BraratroCardViewOk;
+
+        internal static void RaiseBraratroCardViewOk(object sender, RoutedEventArgs e) => BraratroCardViewOk?.Invoke(sender, e);
     }
 }

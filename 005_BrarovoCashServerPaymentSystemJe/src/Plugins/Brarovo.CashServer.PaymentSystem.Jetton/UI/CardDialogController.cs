@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using Brarovo.Front.Common;
 using Brarovo.Front.Common.Ui.MvcFramework;
 using Brarovo.Front.Controllers.Core;
@@ -38,6 +39,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI
 			AttachToCardReader(inputEvents);
 
 			Events.BraratroCardViewOk += Events_BraratroCardViewOk;
+			AddDisposable(Disposable.Create(() => Events.BraratroCardViewOk -= Events_BraratroCardViewOk));
 		}
 
 		private void Events_BraratroCardViewOk(object sender, System.Windows.RoutedEventArgs e)

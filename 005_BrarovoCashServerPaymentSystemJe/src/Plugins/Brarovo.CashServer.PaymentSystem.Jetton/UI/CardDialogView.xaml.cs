@@ -13,5 +13,10 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI
 		{
 			InitializeComponent();
 		}
+
+		private void OnBraratroCardViewOk(object sender, RoutedEventArgs e)
+		{
+			Events.RaiseBraratroCardViewOk(sender, e);
+		}
 	}
 }
