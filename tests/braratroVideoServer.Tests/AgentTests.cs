@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Brarovo.beldaVia.VideoStorage;
@@ -59,10 +61,7 @@ namespace Brarovo.beldaVia.Tests
         {
             var driver = (VideoDriver)VideoManager.Instance.GetDriver(new Guid(TestEnv.CamId));
             server.Agent.StartDevice(TestEnv.CamId);
-            StorageFileInfo current = null;
-            for (int i = 0; i < 100 && (current == null || current.VideoData.BClosed); i++, Thread.Sleep(100))
-                current = Storage.Instance.GetFileInfoForDateTime(driver, DateTime.Now.AddHours(-1), DateTime.Now, false).Last();
-            for (int i = 0; i < 100 && !File.Exists(current.FileName); i++) Thread.Sleep(100);
+            var current = OpenFile(driver, null);
             File.Delete(current.FileName);
             driver.ChangeFile();
             Assert.True(TestEnv.Smtp.WaitFor("RCPT TO:<admin@video.local>"));
@@ -71,6 +70,44 @@ namespace Brarovo.beldaVia.Tests
             var files = Storage.Instance.GetFileInfoForDateTime(driver, DateTime.Now.AddHours(-1), DateTime.Now, false);
             Assert.DoesNotContain(files, f => f.FileName == current.FileName);
             Assert.True(files.Last().VideoData.BClosed && files.Last().VideoData.TimeEnd >= 1);
+        }
+
+        [Fact]
+        public void AnEndedCameraProcessIsReportedAndRecordedAgain()
+        {
+            var driver = VideoManager.Instance.GetDriver(new Guid(TestEnv.CamId));
+            server.Agent.StartDevice(TestEnv.CamId);
+            var ended = OpenFile(driver, null);
+            foreach (var ffmpeg in Process.GetProcessesByName("ffmpeg"))
+                if (File.ReadAllText("/proc/" + ffmpeg.Id + "/cmdline").Contains(ended.FileName)) ffmpeg.Kill();
+            var next = OpenFile(driver, ended.FileName);
+            Thread.Sleep(2000);
+            server.Agent.StopDevice(TestEnv.CamId);
+            Assert.Contains(server.StatusesOf(TestEnv.CamId), s => s.Error && s.Status.EndsWith("ffmpeg ended by itself"));
+            var files = Storage.Instance.GetFileInfoForDateTime(driver, DateTime.Now.AddHours(-1), DateTime.Now, false);
+            Assert.Contains(files, f => f.FileName == next.FileName && f.VideoData.BClosed && f.VideoData.TimeEnd >= 1);
+        }
+
+        [Fact]
+        public void CameraErrorIsMailedOnceADayAlsoAfterARestart()
+        {
+            var id = Guid.NewGuid();
+            server.Agent.SetupDeviceStr(id.ToString(), "IPCamera", AgentFixture.CamXml);
+            Notification.VideoNotificationHelper.SendCameraError(id, "error of " + id);
+            typeof(Notification.NotificationHistory).GetField("entries", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Notification.VideoNotificationHelper.SendCameraError(id, "error of " + id);
+            lock (TestEnv.Smtp.Mails)
+                Assert.Single(TestEnv.Smtp.Mails, m => Encoding.UTF8.GetString(Convert.FromBase64String(m.Substring(m.IndexOf("\n\n")))).Contains("error of " + id));
+        }
+
+        /// <summary>The device's file being recorded, once it is on disk: a newer one than <paramref name="after"/>.</summary>
+        private static StorageFileInfo OpenFile(IVideoDriver driver, string after)
+        {
+            StorageFileInfo current = null;
+            for (int i = 0; i < 100 && (current == null || current.VideoData.BClosed || current.FileName == after); i++, Thread.Sleep(100))
+                current = Storage.Instance.GetFileInfoForDateTime(driver, DateTime.Now.AddHours(-1), DateTime.Now, false).Last();
+            for (int i = 0; i < 100 && !File.Exists(current.FileName); i++) Thread.Sleep(100);
+            return current;
         }
 
         [Fact]

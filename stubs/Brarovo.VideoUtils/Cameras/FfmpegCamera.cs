@@ -1,5 +1,6 @@
 // DEVICE stand-in: a camera whose picture is an ffmpeg lavfi test source, recorded by Debian's ffmpeg into
-// <path>/<guid>.avi (XviD); recording is stopped with "q" on ffmpeg's stdin.
+// <path>/<guid>.avi (XviD); recording is stopped with "q" on ffmpeg's stdin. An ffmpeg that ends by itself is
+// reported through ErrorEvent with Restart.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -50,8 +51,14 @@ namespace Brarovo.VideoUtils
                     RedirectStandardInput = true,
                     CreateNoWindow = true
                 };
-                process = Process.Start(start);
-                lock (Running) Running.Add(this);
+                var started = new Process { StartInfo = start, EnableRaisingEvents = true };
+                started.Exited += (sender, e) => OnExited(started);
+                lock (Running)
+                {
+                    started.Start();
+                    process = started;
+                    Running.Add(this);
+                }
                 Log.InfoFormat("{0}: recording to {1}", Name, file);
                 if (NewFileEvent != null)
                     NewFileEvent(Id, new NewFileArg(file));
@@ -107,6 +114,14 @@ namespace Brarovo.VideoUtils
             lock (Running) cameras = Running.FindAll(c => c.Name == name);
             cameras.ForEach(c => c.StopSaveFile());
             return cameras.Count;
+        }
+
+        // an ffmpeg that ends by itself, not through StopSaveFile, is a broken stream: the driver restarts the camera
+        private void OnExited(Process exited)
+        {
+            lock (Running)
+                if (process != exited || !Running.Contains(this)) return;
+            RaiseError(Name + ": ffmpeg ended by itself", ErrorArg.ErrorActionEnum.Restart);
         }
 
         protected void RaiseError(string description, ErrorArg.ErrorActionEnum action)

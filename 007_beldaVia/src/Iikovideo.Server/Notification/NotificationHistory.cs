@@ -9,7 +9,7 @@ namespace Brarovo.beldaVia.Notification
 	/// <summary>
 	/// Даты последних уведомлений по камерам (NotificationHistory.xml в папке программы)
 	/// </summary>
-	internal static class NotificationHistory
+	public static class NotificationHistory
 	{
 		private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(NotificationHistory));
 		private static List<HistoryEntry> entries;
