@@ -79,7 +79,8 @@ namespace Brarovo.beldaVia.Tests
             server.Agent.StartDevice(TestEnv.CamId);
             var ended = OpenFile(driver, null);
             foreach (var ffmpeg in Process.GetProcessesByName("ffmpeg"))
-                if (File.ReadAllText("/proc/" + ffmpeg.Id + "/cmdline").Contains(ended.FileName)) ffmpeg.Kill();
+                try { if (File.ReadAllText("/proc/" + ffmpeg.Id + "/cmdline").Contains(ended.FileName)) ffmpeg.Kill(); }
+                catch (IOException) { } // another ffmpeg that has just ended
             var next = OpenFile(driver, ended.FileName);
             Thread.Sleep(2000);
             server.Agent.StopDevice(TestEnv.CamId);
