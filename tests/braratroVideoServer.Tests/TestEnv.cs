@@ -28,7 +28,7 @@ namespace Brarovo.beldaVia.Tests
             Directory.CreateDirectory(Path.Combine(Root, "Encoder"));
             AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(Root, true);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Encoder", "ffmpeg.exe"), Path.Combine(Root, "Encoder", "ffmpeg.exe"));
-            File.Copy(Path.Combine(Stubs, "VideoUpdater", "VideoUpdater.exe"), Path.Combine(Root, "VideoUpdater.exe"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VideoUpdater.exe"), Path.Combine(Root, "VideoUpdater.exe"));
             File.WriteAllText(Path.Combine(Root, "afile"), "x");
             Smtp = new SmtpSink();
             Http = new HttpSink(FreePort());
