@@ -402,7 +402,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
 					cheque.Print(order);
 				if (errorForUser != null) {
 					Log.DebugFormat("Callback failed with message \"{0}\"", errorForUser);
-					throw new JettonException(errorForUser);
+					throw new JettonException(errorForUser, e);
 				}
 				throw;
 			}

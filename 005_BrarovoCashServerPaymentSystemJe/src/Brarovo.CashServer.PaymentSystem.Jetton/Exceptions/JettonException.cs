@@ -10,6 +10,8 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.Exceptions
     public class JettonException : BrarovoException
     {
         public JettonException(string message) : base(message) { }
+
+        public JettonException(string message, Exception innerException) : base(message, innerException) { }
     }
 
     /// <summary>
