@@ -34,7 +34,10 @@ namespace Brarovo.CashServer.ServiceControl {
 
         // кнопки элементов по столбцам, слева направо и сверху вниз
         private void RebuildItemButtons() {
+            var oldButtons = new Control[itemsPanel.Controls.Count];
+            itemsPanel.Controls.CopyTo(oldButtons, 0);
             itemsPanel.Controls.Clear();
+            Array.ForEach(oldButtons, oldButton => oldButton.Dispose());
             int width = (itemsPanel.ClientSize.Width - SystemInformation.VerticalScrollBarWidth) / _columnsCount;
             for (int i = 0; i < _items.Count; i++) {
                 var itemButton = new Button {

@@ -147,9 +147,12 @@ namespace Brarovo.CashServer.ServiceControl
             {
                 ShowBalloonTip(CommonLocalResources.CashServerStartup_Restarting, 100);
                 if (task.Exception != null)
-                    throw ExceptionHelper.PrepareForRethrow(task.Exception.InnerExceptions.Count == 1
-                                                                ? task.Exception.InnerException
-                                                                : task.Exception);
+                    SynchronizationContext.Current.Post(ex =>
+                    {
+                        throw ExceptionHelper.PrepareForRethrow((Exception)ex);
+                    }, task.Exception.InnerExceptions.Count == 1
+                           ? task.Exception.InnerException
+                           : task.Exception);
             }, synchronizationContext);
         }
 
@@ -426,7 +429,7 @@ namespace Brarovo.CashServer.ServiceControl
             {
                 return null;
             }
-            if (!dialog.FileName.EndsWith("." + fileFormat))
+            if (!dialog.FileName.EndsWith("." + fileFormat, StringComparison.OrdinalIgnoreCase))
             {
                 throw new BrarovoException("A " + fileFormat + " file has not been selected");
             }
@@ -451,6 +454,7 @@ namespace Brarovo.CashServer.ServiceControl
                 chooserDialog.SetItems(items, -1);
                 chooserDialog.SetColumnsCount(1);
                 chooserDialog.ShowDialog();
+                chooserDialog.Dispose();
             }
             if (chooserDialog.DialogResult != DialogResult.OK)
             {
@@ -474,6 +478,7 @@ namespace Brarovo.CashServer.ServiceControl
                 userInputDialog.Text = "Введите PIN пользователя";
                 userInputDialog.SetCancelButtonText("Отмена");
                 userInputDialog.ShowDialog();
+                userInputDialog.Dispose();
             }
             if (userInputDialog.DialogResult != DialogResult.OK)
             {

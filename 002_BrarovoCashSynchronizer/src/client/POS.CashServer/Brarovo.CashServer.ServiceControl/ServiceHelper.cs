@@ -47,7 +47,10 @@ namespace Brarovo.CashServer.ServiceControl
             {
                 using (var controller = new ServiceController(ServiceName))
                 {
-                    controller.Stop();
+                    if (controller.Status != ServiceControllerStatus.Stopped)
+                    {
+                        controller.Stop();
+                    }
                     controller.WaitForStatus(ServiceControllerStatus.Stopped, Timeout);
                 }
                 return;
