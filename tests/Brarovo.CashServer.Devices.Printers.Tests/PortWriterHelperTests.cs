@@ -74,6 +74,17 @@ namespace Brarovo.CashServer.Devices.Printers.Tests
     }
 
     [Fact]
+    public void LongSerialJobOutlastsTenSecondPrinterPause()
+    {
+      using (new SocatPrinter("COM5", "sleep 12; cat >/dev/null"))
+      {
+        var result = PortWriterHelper.WriteToPort(Port("COM", 5), new byte[1 << 20], false, 0, 0);
+
+        Assert.True(result.Success, result.ErrMsg);
+      }
+    }
+
+    [Fact]
     public void ParallelPrinterGetsTheJobAndReplies()
     {
       using (new SocatPrinter("LPT1", $"head -c {Job.Length} >lpt1.bin; printf ST; cat >/dev/null"))

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -36,6 +37,36 @@ namespace Brarovo.CashServer.Devices.Printers.Tests
         Assert.True(result.Success, result.ErrMsg);
         Assert.Equal("ST", Encoding.ASCII.GetString(result.ResponseData));
         Assert.Equal(job, await received);
+      }
+      finally
+      {
+        printer.Stop();
+      }
+    }
+
+    [Fact]
+    public void ReplyArrivingInPiecesComesBackWhole()
+    {
+      var printer = new TcpListener(IPAddress.Loopback, 0);
+      printer.Start();
+      try
+      {
+        Task.Run(() =>
+        {
+          using (var client = printer.AcceptTcpClient())
+          using (var stream = client.GetStream())
+          {
+            stream.ReadByte();
+            stream.Write(Encoding.ASCII.GetBytes("AB"), 0, 2);
+            Thread.Sleep(300);
+            stream.Write(Encoding.ASCII.GetBytes("CD"), 0, 2);
+          }
+        });
+
+        var result = TcpWriterHelper.WriteToPort("127.0.0.1", ((IPEndPoint)printer.LocalEndpoint).Port, new byte[] { 1 }, 0, 0, 4, 3000);
+
+        Assert.True(result.Success, result.ErrMsg);
+        Assert.Equal("ABCD", Encoding.ASCII.GetString(result.ResponseData));
       }
       finally
       {

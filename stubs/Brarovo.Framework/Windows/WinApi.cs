@@ -43,6 +43,16 @@ namespace Brarovo.Framework.Windows
             return IsWindows ? Kernel32.ReadFile(file, buffer, count, ref read, ref overlapped) : Emulation.ReadFile(file, buffer, count, overlapped.EventHandle);
         }
 
+        public static bool GetOverlappedResult(SafeFileHandle file, ref NativeOverlapped overlapped, out uint transferred, bool wait)
+        {
+            return IsWindows ? Kernel32.GetOverlappedResult(file, ref overlapped, out transferred, wait) : Emulation.GetOverlappedResult(file, overlapped.EventHandle, out transferred, wait);
+        }
+
+        public static bool CloseHandle(IntPtr handle)
+        {
+            return IsWindows ? Kernel32.CloseHandle(handle) : Emulation.CloseHandle(handle);
+        }
+
         public static uint WaitForSingleObject(IntPtr handle, uint milliseconds)
         {
             return IsWindows ? Kernel32.WaitForSingleObject(handle, milliseconds) : Emulation.WaitForSingleObject(handle, milliseconds);
@@ -74,6 +84,12 @@ namespace Brarovo.Framework.Windows
             public static extern bool ReadFile(SafeFileHandle file, byte[] buffer, uint count, ref uint read, ref NativeOverlapped overlapped);
 
             [DllImport("kernel32.dll", SetLastError = true)]
+            public static extern bool GetOverlappedResult(SafeFileHandle file, ref NativeOverlapped overlapped, out uint transferred, bool wait);
+
+            [DllImport("kernel32.dll", SetLastError = true)]
+            public static extern bool CloseHandle(IntPtr handle);
+
+            [DllImport("kernel32.dll", SetLastError = true)]
             public static extern uint WaitForSingleObject(IntPtr handle, uint milliseconds);
 
             [DllImport("kernel32.dll", SetLastError = true)]
@@ -86,6 +102,7 @@ namespace Brarovo.Framework.Windows
             private static readonly object Sync = new object();
             private static readonly Dictionary<IntPtr, FileStream> Files = new Dictionary<IntPtr, FileStream>();
             private static readonly Dictionary<IntPtr, ManualResetEvent> Events = new Dictionary<IntPtr, ManualResetEvent>();
+            private static readonly Dictionary<IntPtr, uint> Transferred = new Dictionary<IntPtr, uint>();
             private static int lastEventId;
 
             [ThreadStatic]
@@ -128,6 +145,8 @@ namespace Brarovo.Framework.Windows
                     stream.Write(buffer, 0, (int)count);
                     stream.Flush();
                     written = count;
+                    lock (Sync)
+                        Transferred[eventHandle] = count;
                     GetEvent(eventHandle).Set();
                     return true;
                 }
@@ -154,6 +173,8 @@ namespace Brarovo.Framework.Windows
                                 return; // end of file: the read never completes, as with a silent device
                             total += n;
                         }
+                        lock (Sync)
+                            Transferred[eventHandle] = (uint)total;
                         done.Set();
                     }
                     catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
@@ -167,6 +188,37 @@ namespace Brarovo.Framework.Windows
             public static uint WaitForSingleObject(IntPtr handle, uint milliseconds)
             {
                 return GetEvent(handle).WaitOne((int)Math.Min(milliseconds, int.MaxValue)) ? WAIT_OBJECT_0 : WAIT_TIMEOUT;
+            }
+
+            public static bool GetOverlappedResult(SafeFileHandle file, IntPtr eventHandle, out uint transferred, bool wait)
+            {
+                // A cancelled read of the emulation never completes (see CancelIo): waiting for it ends at once, aborted.
+                bool cancelled;
+                lock (Sync)
+                    cancelled = !Files.ContainsKey(file.DangerousGetHandle());
+                transferred = 0;
+                if (!GetEvent(eventHandle).WaitOne(wait && !cancelled ? Timeout.Infinite : 0))
+                {
+                    LastErrorMessage = cancelled ? "The I/O operation has been aborted." : "Overlapped I/O event is not in a signaled state.";
+                    return false;
+                }
+                lock (Sync)
+                    transferred = Transferred[eventHandle];
+                return true;
+            }
+
+            public static bool CloseHandle(IntPtr handle)
+            {
+                ManualResetEvent done;
+                lock (Sync)
+                {
+                    if (!Events.TryGetValue(handle, out done))
+                        return false;
+                    Events.Remove(handle);
+                    Transferred.Remove(handle);
+                }
+                done.Close();
+                return true;
             }
 
             public static bool CancelIo(SafeFileHandle file)

@@ -62,15 +62,17 @@ namespace Brarovo.CashServer.Devices.Printers
 
     private static int EstimateWriteTimeout(int size, int baudRate)
     {
-      return Math.Max(MinWriteTimeout, (2 * size * 8) / Math.Min(19200, baudRate));
+      return (int)Math.Max(MinWriteTimeout, 2L * size * 8 * 1000 / Math.Min(19200, baudRate));
     }
 
     private static void PrepareSerialDevice(SerialPort port, DeviceSettings settings, CancellationToken token)
     {
       if (settings.JavaDriver == "SMxxxDriver")
       {
+        var writeTimeout = port.WriteTimeout;
         // ReSharper disable once AccessToDisposedClosure
         var status = GetStarSmWakeupStatusObservable(port, token).First();
+        port.WriteTimeout = writeTimeout;
         Log.Info($"Device waked up with status {status}");
       }
     }
@@ -263,9 +265,15 @@ namespace Brarovo.CashServer.Devices.Printers
           return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortOpenError, portName, WinApi.GetLastErrorMessage());
         }
 
+        var hWriteEvent = new NativeOverlapped();
+        var hReadEvent = new NativeOverlapped();
+        var isReadPending = false;
+        var responseData = new byte[minLength];
+        var hData = GCHandle.Alloc(data, GCHandleType.Pinned);
+        var hResponseData = GCHandle.Alloc(responseData, GCHandleType.Pinned);
         try
         {
-          var hWriteEvent = new NativeOverlapped { EventHandle = WinApi.CreateEvent(IntPtr.Zero, true, false, null) };
+          hWriteEvent = new NativeOverlapped { EventHandle = WinApi.CreateEvent(IntPtr.Zero, true, false, null) };
           if (hWriteEvent.EventHandle == IntPtr.Zero)
           {
             Log.Error($"Failed to create event with error: ({Marshal.GetLastWin32Error()}) {WinApi.GetLastErrorMessage()}");
@@ -295,6 +303,12 @@ namespace Brarovo.CashServer.Devices.Printers
               Log.Error($"Unknown write error: ({Marshal.GetLastWin32Error()}) {WinApi.GetLastErrorMessage()}");
               return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortWriteError, WinApi.GetLastErrorMessage());
             }
+
+            if (!WinApi.GetOverlappedResult(hPort, ref hWriteEvent, out bytes, false))
+            {
+              Log.Error($"Failed to write to port with error: ({Marshal.GetLastWin32Error()}) {WinApi.GetLastErrorMessage()}");
+              return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortWriteError, WinApi.GetLastErrorMessage());
+            }
           }
 
           Log.Info($"WriteToParallelPort() - bytes written: {bytes}");
@@ -302,9 +316,8 @@ namespace Brarovo.CashServer.Devices.Printers
           if (!waitResponse)
             return PortWriterResult.StatusOk;
 
-          var hReadEvent = new NativeOverlapped { EventHandle = WinApi.CreateEvent(IntPtr.Zero, true, false, null) };
-          var responseData = new byte[minLength];
-          WinApi.ReadFile(hPort, responseData, minLength, ref bytes, ref hReadEvent);
+          hReadEvent = new NativeOverlapped { EventHandle = WinApi.CreateEvent(IntPtr.Zero, true, false, null) };
+          isReadPending = !WinApi.ReadFile(hPort, responseData, minLength, ref bytes, ref hReadEvent) && Marshal.GetLastWin32Error() == WinApi.ERROR_IO_PENDING;
           var res = WinApi.WaitForSingleObject(hReadEvent.EventHandle, timeout);
           if (res != WinApi.WAIT_OBJECT_0)
           {
@@ -320,12 +333,27 @@ namespace Brarovo.CashServer.Devices.Printers
             return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortReadError, WinApi.GetLastErrorMessage());
           }
 
-          return new PortWriterResult(true, "", responseData);
+          if (!WinApi.GetOverlappedResult(hPort, ref hReadEvent, out bytes, false))
+          {
+            Log.Error($"Failed to read from port with error: ({Marshal.GetLastWin32Error()}) {WinApi.GetLastErrorMessage()}");
+            return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortReadError, WinApi.GetLastErrorMessage());
+          }
+
+          return new PortWriterResult(true, "", responseData.Take((int)bytes).ToArray());
         }
         finally
         {
           if (isConnectionBroken || isResponseBroken)
             WinApi.CancelIo(hPort);
+          // a cancelled I/O still writes to its overlapped and buffer until it completes
+          if (isConnectionBroken)
+            WinApi.GetOverlappedResult(hPort, ref hWriteEvent, out _, true);
+          if (isResponseBroken && isReadPending)
+            WinApi.GetOverlappedResult(hPort, ref hReadEvent, out _, true);
+          WinApi.CloseHandle(hWriteEvent.EventHandle);
+          WinApi.CloseHandle(hReadEvent.EventHandle);
+          hData.Free();
+          hResponseData.Free();
         }
       }
     }

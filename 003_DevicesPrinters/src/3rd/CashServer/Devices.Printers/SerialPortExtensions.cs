@@ -19,9 +19,10 @@ namespace Brarovo.CashServer.Devices.Printers
         {
           port.Write(data, 0, data.Length);
         }
-        finally
+        catch
         {
           port.DiscardOutBuffer();
+          throw;
         }
       }
     }
@@ -77,12 +78,9 @@ namespace Brarovo.CashServer.Devices.Printers
         }
         catch
         {
+          port.DiscardOutBuffer();
           disposable.Dispose();
           throw;
-        }
-        finally
-        {
-          port.DiscardOutBuffer();
         }
       }
 

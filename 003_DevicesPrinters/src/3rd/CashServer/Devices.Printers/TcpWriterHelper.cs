@@ -45,7 +45,9 @@ namespace Brarovo.CashServer.Devices.Printers
             }
             recv = new byte[responseLength];
             networkStream.ReadTimeout = timeout;
-            cntRecv = networkStream.Read(recv, 0, recv.Length);
+            cntRecv = 0;
+            for (int n; cntRecv < recv.Length && (n = networkStream.Read(recv, cntRecv, recv.Length - cntRecv)) > 0; )
+              cntRecv += n;
             return new PortWriterResult(true, "", recv.Take(cntRecv).ToArray());
           }
         }
