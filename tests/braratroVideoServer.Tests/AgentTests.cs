@@ -101,6 +101,39 @@ namespace Brarovo.beldaVia.Tests
                 Assert.Single(TestEnv.Smtp.Mails, m => Encoding.UTF8.GetString(Convert.FromBase64String(m.Substring(m.IndexOf("\n\n")))).Contains("error of " + id));
         }
 
+        [Fact]
+        public void GeneralErrorIsSentOnceADay()
+        {
+            var text = "general error " + Guid.NewGuid();
+            Notification.VideoNotificationHelper.SendError(text);
+            Notification.VideoNotificationHelper.SendError(text);
+            lock (TestEnv.Http.Posts)
+                Assert.True(TestEnv.Http.Posts.Count(p => p.Contains(text)) <= 1);
+        }
+
+        [Fact]
+        public void UnreadableConfigFileIsKept()
+        {
+            var old = Config.Instance;
+            var dir = Directory.CreateDirectory(Path.Combine(TestEnv.Root, "badconfig")).FullName;
+            File.WriteAllText(Path.Combine(dir, "Config.xml"), "<Config>");
+            Config.RootVideoPath = dir;
+            Assert.Equal(8081, Config.Instance.ListenPort);
+            Config.RootVideoPath = TestEnv.Root;
+            typeof(Config).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, old);
+            Assert.Equal("<Config>", File.ReadAllText(Path.Combine(dir, "Config.xml")));
+        }
+
+        [Fact]
+        public void UnreadableIndexIsKept()
+        {
+            var id = Guid.NewGuid().ToString();
+            var index = Path.Combine(Directory.CreateDirectory(VideoStorageConfig.Instance.GetRootPath(id)).FullName, "VideoData.xml");
+            File.WriteAllText(index, "<ArrayOfVideoData><VideoData>");
+            Storage.Instance.MarkNewFile(id, Path.Combine(TestEnv.Root, "new.avi"), DateTime.Now);
+            Assert.Equal("<ArrayOfVideoData><VideoData>", File.ReadAllText(index + ".bad"));
+        }
+
         /// <summary>The device's file being recorded, once it is on disk: a newer one than <paramref name="after"/>.</summary>
         private static StorageFileInfo OpenFile(IVideoDriver driver, string after)
         {

@@ -60,8 +60,15 @@ namespace Brarovo.beldaVia.Tests
             Assert.All(info.Files, f => Assert.True(File.Exists(f.FileName) && f.Duration >= 1 && f.To > f.From));
         }
 
+        [Fact]
+        public void GetVideoFilesInfoListsTheFiles()
+        {
+            var files = JArray.Parse(server.Get(Cmd("get_video_files_info")).Text);
+            Assert.True(files.Count >= 2);
+            Assert.All(files, f => Assert.True(File.Exists((string)f["FileName"])));
+        }
+
         [Theory]
-        [InlineData("get_video_files_info")]
         [InlineData("rebuild_storage")]
         public void CommandsWithoutReplySendNothing(string cmd)
         {
@@ -158,6 +165,14 @@ namespace Brarovo.beldaVia.Tests
             var reply = TestEnv.Send(server.Port, null, null, raw: "garbage\r\n\r\n");
             Assert.Empty(reply.Header);
             Assert.Equal(200, server.Get("/VideoInfo/GetVersion").Status);
+        }
+
+        [Fact]
+        public void RootPathIsAnswered()
+        {
+            var reply = TestEnv.Send(server.Port, null, null, raw: "GET / HTTP/1.0\r\n\r\n");
+            Assert.Equal(500, reply.Status);
+            Assert.Equal("Unknown command", reply.Text);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Brarovo.beldaVia.VideoStorage;
 using Brarovo.VideoUtils.Protocol;
 using Xunit;
 
@@ -113,6 +114,23 @@ namespace Brarovo.beldaVia.Tests
             var data = server.Get("/" + cmd.Replace("info", "data") + args + "1-" + TestEnv.CamId);
             Assert.Contains("Content-Type: video/avi", data.Header);
             Assert.True(TestEnv.Duration(data.Body) >= 1);
+        }
+
+        [Theory]
+        [InlineData("sleep", "5", false)]
+        [InlineData("seq", "300000", true)]
+        public void StartProcessWithRedirectReturnsTheProcessAfterTheWait(string file, string args, bool exited)
+        {
+            using (var p = EncoderHelper.StartProcessWithRedirect(file, args, null, 3000))
+                Assert.Equal(exited, p.HasExited);
+        }
+
+        [Fact]
+        public void AviDemuxUsesTheDefaultConfigItWritesOnFirstStart()
+        {
+            File.Delete(Path.Combine(Path.GetDirectoryName(typeof(AviDemuxHelper).Assembly.Location), @"Encoder\AviDemuxEncoderConfig.xml"));
+            typeof(AviDemuxHelper).TypeInitializer.Invoke(null, null);
+            Assert.Null(AviDemuxHelper.GetVideoInfo("none.avi"));
         }
 
         [Fact]

@@ -90,6 +90,7 @@ namespace Brarovo.beldaVia
 			catch (Exception e)
 			{
 				Log.Error("Failed load " + path, e);
+				return instance = config;
 			}
 			instance = config;
 			Save();

@@ -142,7 +142,7 @@ namespace Brarovo.beldaVia
 							if (firstLine == null)
 							{
 								int spacePos = dataStr.IndexOf(" ");
-								int uriEnd = dataStr.Length > 6 ? dataStr.IndexOf(' ', 6) : -1;
+								int uriEnd = dataStr.IndexOf(' ', spacePos + 1);
 								if (spacePos < 0 || uriEnd <= spacePos)
 								{
 									Log.Warn("Malformed request line, request ignored");
@@ -180,7 +180,7 @@ namespace Brarovo.beldaVia
 								body.Write(data, 0, i);
 							}
 
-							if (body.Length >= length - 4) break;
+							if (body.Length >= length) break;
 						}
 					}
 					catch (IOException e)
@@ -198,7 +198,7 @@ namespace Brarovo.beldaVia
 					}
 				} while (i > 0);
 
-				if (body.Length < length - 4)
+				if (body.Length < length)
 					Log.WarnFormat("Not all data received, try to increase timeout, value.Length: {0}, dataLength: {1}", body.Length, length);
 
 				var sc = new ClientCache(client, networkStream, headers) { Data = body.ToArray(), DataAsString = Encoding.UTF8.GetString(body.ToArray()) };

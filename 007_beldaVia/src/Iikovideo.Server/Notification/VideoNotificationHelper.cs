@@ -56,6 +56,8 @@ namespace Brarovo.beldaVia.Notification
                 {
                     SendMessageByEMail(true, messageBuilder.ToString());
                 }
+
+                NotificationHistory.UpdateDate(Guid.Empty, true);
 			}
 			catch (Exception e)
 			{
@@ -266,7 +268,7 @@ namespace Brarovo.beldaVia.Notification
                     message.From = new MailAddress(cfg.EmailFrom);
                 }
 
-                foreach (var to in cfg.NotyfyRestartTo.Replace(',', ';').Split(';'))
+                foreach (var to in cfg.NotyfyRestartTo.Replace(',', ';').Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     message.To.Add(new MailAddress(to));
                 }

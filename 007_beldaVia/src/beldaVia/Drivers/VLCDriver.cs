@@ -64,7 +64,7 @@ namespace Brarovo.beldaVia.Drivers
 
         public double GetEncodingTime(string fileName)
         {
-            return IPCameraUtils.GetAsfFileLength(fileName);
+            return IPCameraUtils.GetDurationDirectShow(fileName);
         }
 
         public bool IsCameraStopped()

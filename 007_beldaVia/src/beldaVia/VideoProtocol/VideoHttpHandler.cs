@@ -149,7 +149,8 @@ namespace Brarovo.beldaVia.VideoProtocol
             if (driver == null) throw new Exception(Resources.MmsStream_MmsStreamDriverNotFound);
             var from = Convert.ToInt32(paramValues["from"]);
             var to = Convert.ToInt32(paramValues["to"]);
-            Storage.Instance.GetFileInfoForTime(driver, from, to, false);
+            var list = Storage.Instance.GetFileInfoForTime(driver, from, to, false);
+            sender.SendString(context, ProtocolHelper.SerializeObject(list), false);
             return true;
         }
 

@@ -99,6 +99,8 @@ namespace Brarovo.beldaVia.VideoStorage {
         {
             Log.Info("Arguments: "+startUpInfo.Arguments);
             var p = Process.Start(startUpInfo);
+            if (startUpInfo.RedirectStandardOutput)
+                p.BeginOutputReadLine();
             try
             {
                 p.PriorityClass = ProcessPriorityClass.High;
@@ -109,9 +111,9 @@ namespace Brarovo.beldaVia.VideoStorage {
             {
                 p.WaitForExit();
             }
-            else
+            else if (!p.WaitForExit(waitTime))
             {
-                p.WaitForExit(waitTime);
+                return p;
             }
             Log.Info("Result: "+p.ExitCode);
             return p;
@@ -119,7 +121,7 @@ namespace Brarovo.beldaVia.VideoStorage {
 
         public static int StartProcessAndWaitForExit(string fileName, string args, string workDir)
         {
-            return StartProcessAndWaitForExit(new ProcessStartInfo
+            using (var p = StartProcessAndWaitForExit(new ProcessStartInfo
             {
                 FileName = fileName,
                 Arguments = args,
@@ -127,7 +129,10 @@ namespace Brarovo.beldaVia.VideoStorage {
                 UseShellExecute = false,
                 ErrorDialog = false,
                 CreateNoWindow = true
-            }, -1).ExitCode;
+            }, -1))
+            {
+                return p.ExitCode;
+            }
         }
 
         public static Process StartProcessWithRedirect(string fileName, string args, string workDir, int waitTime)

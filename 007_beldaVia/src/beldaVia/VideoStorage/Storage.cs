@@ -263,6 +263,7 @@ namespace Brarovo.beldaVia.VideoStorage {
             catch (Exception e)
             {
                 Log.Error("Failed load " + path, e);
+                File.Copy(path, path + ".bad", true);
             }
             files[id.ToLowerInvariant()] = list;
             return list;

@@ -424,10 +424,15 @@ namespace Brarovo.beldaVia.AgentC
                                     }
                                 }
                             }
+                            if (xbar != null) Marshal.ReleaseComObject(xbar);
+                            Marshal.ReleaseComObject(pGraph);
+                            Marshal.ReleaseComObject(pGraph2);
+                            Marshal.ReleaseComObject(pin);
                         }
                     }
                 }
             }
+            Marshal.ReleaseComObject(enumPins);
         }
 
         private void Encoder_OnError(int hResult)

@@ -56,6 +56,7 @@ namespace Brarovo.beldaVia.VideoStorage {
                         CodecFps = new SerializableDictionary<string, decimal>()
                     };
                     avi.CodecFps.Add("test", 10.3m);
+                    config = avi;
 
                     var serializer = new XmlSerializer(typeof(AviDemuxEncoderConfig));
                     using (var fileStream = new FileStream(path, FileMode.Create))
@@ -209,6 +210,7 @@ namespace Brarovo.beldaVia.VideoStorage {
 
         public static VideoInfoAviDemux GetVideoInfo(string aviDemuxBin, string fileName)
         {
+            Process process = null;
             try
             {
                 LOG.Info("Get VideoInfoAviDemux: " + fileName);
@@ -225,7 +227,7 @@ namespace Brarovo.beldaVia.VideoStorage {
                 };
                 LOG.Debug("Arguments: " + startInfo.Arguments);
                 var start = DateTime.Now;
-                var process = Process.Start(startInfo);
+                process = Process.Start(startInfo);
                 var abortEvent = SetAbortTimer(process, 300);
                 try
                 {
@@ -277,6 +279,7 @@ namespace Brarovo.beldaVia.VideoStorage {
                 {
                     LOG.Error("Output stream is null");
                 }
+                process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
                     LOG.Error("ExitCode=" + process.ExitCode);
@@ -290,6 +293,11 @@ namespace Brarovo.beldaVia.VideoStorage {
             {
                 LOG.Error("Failed get AviDemux info", e);
                 return null;
+            }
+            finally
+            {
+                if (process != null)
+                    process.Dispose();
             }
         }
     }

@@ -175,6 +175,15 @@ namespace Brarovo.beldaVia.VideoStorage {
                 Log.Error("JoinFiles Error: "+ e.Message, e);
                 return false;
             }
+            finally
+            {
+                if (Config.Instance.DeleteTmpEncoderFiles)
+                {
+                    for (var n = 1; File.Exists(Path.Combine(dstDir, n + ".avi")); n++)
+                        VideoEncoder.SafeDeleteFile(Path.Combine(dstDir, n + ".avi"));
+                    VideoEncoder.SafeDeleteFile(Path.Combine(dstDir, "all.avi"));
+                }
+            }
             return true;
         }
     }

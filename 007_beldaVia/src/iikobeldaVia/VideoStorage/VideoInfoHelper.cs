@@ -109,6 +109,7 @@ namespace Brarovo.beldaVia.VideoStorage {
                         Log.Error("Failed kill " + id, e);
                     }
                 }
+                process.Dispose();
             }
             if (thread != null)
             {
@@ -149,7 +150,7 @@ namespace Brarovo.beldaVia.VideoStorage {
         private void StartNextTask(VideoData file)
         {
             Log.DebugFormat("Start: {0}, file: {1}", aviDemuxProcessCount, file.StrFilePath);
-            aviDemuxProcessCount++;
+            Interlocked.Increment(ref aviDemuxProcessCount);
             ThreadPool.QueueUserWorkItem(delegate
             {
                 Log.DebugFormat("count: {0}, file={1}", aviDemuxProcessCount, file.StrFilePath);
@@ -171,7 +172,7 @@ namespace Brarovo.beldaVia.VideoStorage {
                 }
                 finally
                 {
-                    aviDemuxProcessCount--;
+                    Interlocked.Decrement(ref aviDemuxProcessCount);
                     Log.DebugFormat("End, count: {0}, file={1}", aviDemuxProcessCount, file.StrFilePath);
                 }
             });

@@ -28,7 +28,8 @@ namespace Brarovo.beldaVia.VideoProtocol.VideoInfo
             var drvList = new List<IVideoDriver>();
             if (!all)
             {
-                drvList.Add(VideoManager.Instance.GetDriver(new Guid(param["id"])));
+                var found = VideoManager.Instance.GetDriver(new Guid(param["id"]));
+                if (found != null) drvList.Add(found);
             }
             else
             {

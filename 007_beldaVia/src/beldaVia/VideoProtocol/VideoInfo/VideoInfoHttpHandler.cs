@@ -114,6 +114,7 @@ namespace Brarovo.beldaVia.VideoProtocol.VideoInfo
                     }
                     Log.Info("Result: " + prcReboot.ExitCode);
                     res.AppendLine("Result: " + prcReboot.ExitCode);
+                    prcReboot.Dispose();
                     sender.SendString(context, res.ToString(), false);
                 }
                 else if (cmd == ProtocolInfo.TestSendEmailError)
