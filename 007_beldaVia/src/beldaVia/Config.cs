@@ -18,6 +18,7 @@ namespace Brarovo.beldaVia
 		private const string FileName = "Config.xml";
 		private static Config instance;
 		private static string rootVideoPath;
+		private static string unreadablePath;
 
 		/// <summary> Папка программы </summary>
 		public static string RootVideoPath
@@ -90,7 +91,7 @@ namespace Brarovo.beldaVia
 			catch (Exception e)
 			{
 				Log.Error("Failed load " + path, e);
-				return instance = config;
+				unreadablePath = path;
 			}
 			instance = config;
 			Save();
@@ -100,6 +101,7 @@ namespace Brarovo.beldaVia
 		public static void Save()
 		{
 			var path = Path.Combine(RootVideoPath, FileName);
+			if (path == unreadablePath) return; // настройки пользователя не затираются значениями по умолчанию
 			try
 			{
 				using (var stream = File.Create(path))

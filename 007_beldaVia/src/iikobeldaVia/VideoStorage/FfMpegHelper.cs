@@ -120,13 +120,12 @@ namespace Brarovo.beldaVia.VideoStorage {
 
         private static bool JoinFiles(IEnumerable<StorageFileInfo> files, string dstFile, string encoderArgs, string ffmpegFile)
         {
-            var dstDir = new FileInfo(dstFile).DirectoryName;
             try {
                 string args;
                 var i = 1;
                 foreach (var s in files)
                 {
-                    var file = Path.Combine(dstDir, i + ".avi");
+                    var file = Path.ChangeExtension(dstFile, i + ".avi");
                     VideoEncoder.SafeDeleteFile(file);
                     args = string.Format(Config.Instance.EncoderVideoAccurate
                                         ? "-ss {2} -i \"{0}\" {4} -t {3} -slang 866 \"{1}\""
@@ -141,13 +140,13 @@ namespace Brarovo.beldaVia.VideoStorage {
                     i++;
                 }
                 i = 1;
-                using (var all = File.Create(Path.Combine(dstDir, "all.avi")))
+                using (var all = File.Create(Path.ChangeExtension(dstFile, "all.avi")))
                 {
                     var buffer = new byte[1048576];
                     foreach (var s in files)
                     {
                         using (var srcFile =
-                            File.OpenRead(Path.Combine(dstDir, i + ".avi")))
+                            File.OpenRead(Path.ChangeExtension(dstFile, i + ".avi")))
                         {
                             while (true)
                             {
@@ -164,7 +163,7 @@ namespace Brarovo.beldaVia.VideoStorage {
                 }
                 VideoEncoder.SafeDeleteFile(dstFile);
                 args = string.Format("-i \"{0}\" {2} \"{1}\"",
-                    Path.Combine(dstDir, "all.avi"), dstFile, encoderArgs);
+                    Path.ChangeExtension(dstFile, "all.avi"), dstFile, encoderArgs);
                 if (StartProcessAndWaitForExit(ffmpegFile, args, new FileInfo(ffmpegFile).DirectoryName) != 0)
                 {
                     return false;
@@ -179,9 +178,9 @@ namespace Brarovo.beldaVia.VideoStorage {
             {
                 if (Config.Instance.DeleteTmpEncoderFiles)
                 {
-                    for (var n = 1; File.Exists(Path.Combine(dstDir, n + ".avi")); n++)
-                        VideoEncoder.SafeDeleteFile(Path.Combine(dstDir, n + ".avi"));
-                    VideoEncoder.SafeDeleteFile(Path.Combine(dstDir, "all.avi"));
+                    for (var n = 1; File.Exists(Path.ChangeExtension(dstFile, n + ".avi")); n++)
+                        VideoEncoder.SafeDeleteFile(Path.ChangeExtension(dstFile, n + ".avi"));
+                    VideoEncoder.SafeDeleteFile(Path.ChangeExtension(dstFile, "all.avi"));
                 }
             }
             return true;
