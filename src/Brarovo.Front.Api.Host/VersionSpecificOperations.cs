@@ -29,7 +29,7 @@ namespace Brarovo.Front.Api.Host
 			where T : IVersionSpecificImplementation, new()
 		{
 			if (versions == null)
-				VersionSpecificOperations.versions = new List<IVersionSpecificImplementation>();
+				versions = new List<IVersionSpecificImplementation>();
 			versions.Add(new T());
 
 			return true;
@@ -68,11 +68,11 @@ namespace Brarovo.Front.Api.Host
 			if (pluginType == null)
 				throw new ArgumentNullException(nameof(pluginType));
 
-			var v = versions
-				.Select(v2 => (v: v2, name: v2.TryGetApiVersionName(pluginType)))
+			var match = versions
+				.Select(version => (version: version, name: version.TryGetApiVersionName(pluginType)))
 				.SingleOrDefault(x => x.name != null);
-			targetApiVersion = v.v;
-			return v.name;
+			targetApiVersion = match.version;
+			return match.name;
 		}
 
 		public static string TryGetConfigurationDirectory(IServiceProvider services)
