@@ -84,7 +84,7 @@ namespace Brarovo.Front.Api.Host.Tests
 		{
 			var console = runs.StoppedByFront;
 			Assert.Contains("Brarovo.Front.Api.Host ver. ", console.Log);
-			Assert.Contains($"Host process V9Plugin (", console.Log);
+			Assert.Contains("Host process V9Plugin (", console.Log);
 			Assert.Contains($"for “Brarovo.Front.SamplePlugins.V9Plugin” class from “{HostRun.PluginsDll}” assembly is running in console mode.", console.Log);
 			Assert.Contains("Plugin assembly info:", console.Log);
 			Assert.Contains("INFO [ 1] - V9Plugin disposed.", console.Output);
