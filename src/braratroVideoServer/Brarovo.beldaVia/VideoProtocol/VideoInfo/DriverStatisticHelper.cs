@@ -25,47 +25,41 @@ namespace Brarovo.beldaVia.VideoProtocol.VideoInfo
             }
 
             // Get drivers
-            var drvList = new List<IVideoDriver>();
+            var drivers = new List<IVideoDriver>();
             if (!all)
             {
                 var found = VideoManager.Instance.GetDriver(new Guid(param["id"]));
-                if (found != null) drvList.Add(found);
+                if (found != null) drivers.Add(found);
             }
             else
             {
-                drvList.AddRange(VideoManager.Instance.GetDrivers());
+                drivers.AddRange(VideoManager.Instance.GetDrivers());
             }
             var result = new DriverStatisticList();
-            foreach (var driver in drvList)
+            foreach (var driver in drivers)
             {
-                // VideoDriver as VideoDriver, value
-                var vd = (VideoDriver)driver;
-                // DriverStatistic, value
-                var v = new DriverStatistic(driver.GetId(), vd.IsDriverWorked());
-                // Add DriverStatistic to result DriverList
-                result.Drivers.Add(v);
+                var videoDriver = (VideoDriver)driver;
+                var statistic = new DriverStatistic(driver.GetId(), videoDriver.IsDriverWorked());
+                result.Drivers.Add(statistic);
                 var lastFile = Storage.Instance.GetLastSavedFile(driver.GetId().ToString());
                 if (lastFile != null)
                 {
                     var lastDateTime = lastFile.TimeBeginDateTime.AddSeconds(lastFile.TimeEnd);
-                    v.NowSave = (DateTime.Now - lastDateTime).TotalMinutes < 40;
+                    statistic.NowSave = (DateTime.Now - lastDateTime).TotalMinutes < 40;
                 }
                 else
                 {
-                    v.NowSave = false;
+                    statistic.NowSave = false;
                 }
-                // VideoData ref
-                var videoDatas = Storage.Instance.GetFileInfoForDateTime(driver, from, to, false);
-                if (videoDatas != null)
+                var files = Storage.Instance.GetFileInfoForDateTime(driver, from, to, false);
+                if (files != null)
                 {
-                    foreach (var vd1 in videoDatas)
+                    foreach (var file in files)
                     {
-                        v.Audio = vd1.VideoData.Audio;
-                        v.Resolution = vd1.VideoData.Resolution;
-                        v.Codec = vd1.VideoData.VideoCodec;
-                        // VideoInterval, value
-                        var vd1Interval = new VideoInterval(vd1.VideoData.TimeBeginDateTime, (int)vd1.VideoData.TimeEnd, vd1.VideoData.FileSizeKb);
-                        v.Saved.Add(vd1Interval);
+                        statistic.Audio = file.VideoData.Audio;
+                        statistic.Resolution = file.VideoData.Resolution;
+                        statistic.Codec = file.VideoData.VideoCodec;
+                        statistic.Saved.Add(new VideoInterval(file.VideoData.TimeBeginDateTime, (int)file.VideoData.TimeEnd, file.VideoData.FileSizeKb));
                     }
                 }
             }
