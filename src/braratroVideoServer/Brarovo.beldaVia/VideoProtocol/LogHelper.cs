@@ -10,9 +10,7 @@ namespace Brarovo.beldaVia.VideoProtocol
 {
     internal class LogHelper
     {
-        private static readonly ILog Log = LogManager.
-
-        GetLogger(typeof (LogHelper));
+        private static readonly ILog Log = LogManager.GetLogger(typeof (LogHelper));
 
         public void UploadFullAgentLog(IServer server, object context)
         {
@@ -28,10 +26,10 @@ namespace Brarovo.beldaVia.VideoProtocol
                 {
                     Directory.CreateDirectory(tmpDir);
                 }
-                var agenCurFileName = string.Format("agent-{0:yyyy-MM-dd}" + ".log", DateTime.Now);
-                CopyFile(curDir, agenCurFileName, tmpDir);
+                var agentFileName = string.Format("agent-{0:yyyy-MM-dd}" + ".log", DateTime.Now);
+                CopyFile(curDir, agentFileName, tmpDir);
                 CopyFile(logDir, "agent-host" + ".log", tmpDir);
-                CopyFile(logDir, "braratro-evtatix-encoder" + ".log", tmpDir);
+                CopyFile(logDir, BeldaViaServer.LogFileNameEncoder + ".log", tmpDir);
                 CopyFile(logDir, "ifsf" + ".log", tmpDir);
                 fileName = Path.Combine(logDir, $"FullAgentLog_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}" + ".zip");
                 if (File.Exists(fileName)) File.Delete(fileName);

@@ -14,10 +14,7 @@ namespace Brarovo.beldaVia.VideoProtocol
     {
         #region Static Fields
 
-        private static readonly ILog Log = LogManager.
-
-        GetLogger(typeof (MmsStream)
-            );
+        private static readonly ILog Log = LogManager.GetLogger(typeof (MmsStream));
 
         private const string Baudrate = "baudrate";
         private const string Port = "port";
