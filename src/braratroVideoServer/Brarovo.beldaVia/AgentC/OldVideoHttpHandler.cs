@@ -24,11 +24,11 @@ namespace Brarovo.beldaVia.AgentC
         {
             try
             {
-                var hCmd = httpMethod + " " + cmd;
+                var requestLine = httpMethod + " " + cmd;
                 string result;
                 string fileToUpload;
                 SetCommands setCommand = SetCommands.None;
-                if (!this.ProcessCommand(hCmd, out result, out fileToUpload, out setCommand))
+                if (!this.ProcessCommand(requestLine, out result, out fileToUpload, out setCommand))
                 {
                     return ProcessedRequestResult.Unprocessed;
                 }
@@ -58,13 +58,13 @@ namespace Brarovo.beldaVia.AgentC
                 if (setCommand == SetCommands.RemoveVideoFiles)
                 {
                     Log.Info("Remove video files");
-                    string constantsString = sender.ReadBuffer(context);
-                    Log.Debug("Files: " + constantsString);
-                    VideoDevicesList constants = ProtocolHelper.Deserialize<VideoDevicesList>(constantsString);
+                    string devicesString = sender.ReadBuffer(context);
+                    Log.Debug("Files: " + devicesString);
+                    VideoDevicesList devices = ProtocolHelper.Deserialize<VideoDevicesList>(devicesString);
 
-                    if (constants != null)
+                    if (devices != null)
                     {
-                        Storage.RemoveFilesForDevices(constants);
+                        Storage.RemoveFilesForDevices(devices);
                         sender.SendString(context, "Ok");
                     }
                     else
@@ -75,7 +75,7 @@ namespace Brarovo.beldaVia.AgentC
                     return ProcessedRequestResult.ProcessedAndClose;
                 }
 
-                Log.DebugFormat("Command: {0}, result: {1}, file: {2}, setCommand: {3}", hCmd, result == null || result.Length < 100 ? result : result.Substring(0, 100), fileToUpload, setCommand);
+                Log.DebugFormat("Command: {0}, result: {1}, file: {2}, setCommand: {3}", requestLine, result == null || result.Length < 100 ? result : result.Substring(0, 100), fileToUpload, setCommand);
                 if (!string.IsNullOrEmpty(fileToUpload))
                 {
                     Log.Info("Upload file");
@@ -173,8 +173,8 @@ namespace Brarovo.beldaVia.AgentC
                     {
                         throw new Exception(braratroVideoServer.Properties.Resources.OldVideoHttpHandler_ProcessCommandDriverWasNotFound);
                     }
-                    long timestampSinceEpoch = (IPCameraUtils.FromUnixTime(Convert.ToUInt32(time1)).Ticks - new DateTime(1970, 1, 1).Ticks) / 10000000;
-                    result = this.ProcessVideoInfo(timestampSinceEpoch, Convert.ToUInt32(time2), Convert.ToUInt32(time3), driver);
+                    long infoVideoTime = (IPCameraUtils.FromUnixTime(Convert.ToUInt32(time1)).Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond;
+                    result = this.ProcessVideoInfo(infoVideoTime, Convert.ToUInt32(time2), Convert.ToUInt32(time3), driver);
                     break;
                 case "videodata":
                     driver = VideoManager.Instance.GetDriver(new Guid(id));
@@ -182,8 +182,8 @@ namespace Brarovo.beldaVia.AgentC
                     {
                         throw new Exception(braratroVideoServer.Properties.Resources.OldVideoHttpHandler_ProcessCommandDriverWasNotFound);
                     }
-                    long timestampSinceEpoch1 = (IPCameraUtils.FromUnixTime(Convert.ToUInt32(time1)).Ticks - new DateTime(1970, 1, 1).Ticks) / 10000000;
-                    this.ProcessVideoData(out fileToUpload, timestampSinceEpoch1, Convert.ToUInt32(time2), Convert.ToUInt32(time3), Convert.ToInt32(time4), driver);
+                    long dataVideoTime = (IPCameraUtils.FromUnixTime(Convert.ToUInt32(time1)).Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond;
+                    this.ProcessVideoData(out fileToUpload, dataVideoTime, Convert.ToUInt32(time2), Convert.ToUInt32(time3), Convert.ToInt32(time4), driver);
                     return true;
                 case "videoinfo2":
                     driver = VideoManager.Instance.GetDriver(new Guid(id));
@@ -281,9 +281,9 @@ namespace Brarovo.beldaVia.AgentC
             return ProtocolHelper.SerializeObject(result);
         }
 
-        private void ProcessVideoData(out string fileToUpload, long timeStamp, long timeDeltaFrom, long timeDeltaTo, int nIndexData, IVideoDriver device)
+        private void ProcessVideoData(out string fileToUpload, long timeStamp, long timeDeltaFrom, long timeDeltaTo, int fileIndex, IVideoDriver device)
         {
-            Log.InfoFormat("Processing video data request: {0},{1}, - {2}, + {3}, {4}", timeStamp, IPCameraUtils.FromVideoTime(timeStamp), timeDeltaFrom, timeDeltaTo, nIndexData);
+            Log.InfoFormat("Processing video data request: {0},{1}, - {2}, + {3}, {4}", timeStamp, IPCameraUtils.FromVideoTime(timeStamp), timeDeltaFrom, timeDeltaTo, fileIndex);
 
             if (BeldaViaServer.EncoderLog.IsInfoEnabled)
             {
@@ -313,21 +313,21 @@ namespace Brarovo.beldaVia.AgentC
                 }
             }
 
-            if (fileInfoList.Count <= nIndexData)
+            if (fileInfoList.Count <= fileIndex)
             {
                 throw new Exception(braratroVideoServer.Properties.Resources.OldVideoHttpHandler_ProcessVideoDataBadFileNumber);
             }
 
-            var oFileInfo = fileInfoList[nIndexData];
+            var fileInfo = fileInfoList[fileIndex];
 
             string outputFile = Path.Combine(string.IsNullOrEmpty(Config.Instance.TmpEncoderPath) ? VideoStorageConfig.Instance.GetRootPath(device.GetId().ToString().ToLower()) : Config.Instance.TmpEncoderPath, Guid.NewGuid().ToString());
-            var isCopiedPartTo = VideoEncoder.CopyPartTo(oFileInfo.VideoData, ref outputFile, oFileInfo.From, oFileInfo.To);
+            var isCopiedPartTo = VideoEncoder.CopyPartTo(fileInfo.VideoData, ref outputFile, fileInfo.From, fileInfo.To);
             if (!File.Exists(outputFile) || !isCopiedPartTo)
             {
                 throw new Exception(braratroVideoServer.Properties.Resources.OldVideoHttpHandler_ProcessVideoDataWellManagedToProduceMovie);
             }
 
-            Log.InfoFormat("Video fragment created {0} sec, {1} KB", oFileInfo.To - oFileInfo.From, new FileInfo(outputFile).Length / 1024.0);
+            Log.InfoFormat("Video fragment created {0} sec, {1} KB", fileInfo.To - fileInfo.From, new FileInfo(outputFile).Length / 1024.0);
 
             fileToUpload = outputFile;
         }

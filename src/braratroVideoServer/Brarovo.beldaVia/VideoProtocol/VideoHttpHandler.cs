@@ -24,8 +24,8 @@ namespace Brarovo.beldaVia.VideoProtocol
             handlers.Add(ClientCommands.GetVideo, (paramValues, sender, context) =>
             {
                 var values = new EncoderValues(paramValues);
-                values.From = (IPCameraUtils.FromUnixTime(values.From).Ticks - new DateTime(1970, 1, 1).Ticks) / 10000000;
-                values.To = (IPCameraUtils.FromUnixTime(values.To).Ticks - new DateTime(1970, 1, 1).Ticks) / 10000000;
+                values.From = (IPCameraUtils.FromUnixTime(values.From).Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond;
+                values.To = (IPCameraUtils.FromUnixTime(values.To).Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond;
                 paramValues["from"] = values.From.ToString(); paramValues["to"] = values.To.ToString();
                 UploadFile(paramValues, sender, context);
                 return true;
