@@ -280,11 +280,11 @@ namespace Brarovo.beldaVia
                 // Если была потеря связи с камерой, то проверяем ее коннект
                 // Если есть связь, то перезагружаем, что бы разбудить камеру ребутом
                 // Если есть потеря связи, то будем ждать появления связи.
-                bool? isConncted = ConnectionHelper.IsConnected(cameraSettings, logLevel);
-                if (isConncted.HasValue)
+                bool? isConnected = ConnectionHelper.IsConnected(cameraSettings, logLevel);
+                if (isConnected.HasValue)
                 {
                     // Если статус коннекта определился успешно и связи нет, то камеру не перезагружаем
-                    if (isConncted.Value == false)
+                    if (isConnected.Value == false)
                     {
                         doRestart = false;
                         if (logLevel == ConnectionHelper.LogLevel.Error)
@@ -883,9 +883,9 @@ namespace Brarovo.beldaVia
             }
         }
 
-        private void CameraNewFileEvent(Guid senderId, NewFileArg evnt)
+        private void CameraNewFileEvent(Guid senderId, NewFileArg arg)
         {
-            Storage.Instance.MarkNewFile(this.id.ToUpper(), evnt.FileName, evnt.StartTime);
+            Storage.Instance.MarkNewFile(this.id.ToUpper(), arg.FileName, arg.StartTime);
         }
 
         /// <summary>

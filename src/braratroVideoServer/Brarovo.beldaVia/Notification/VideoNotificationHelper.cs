@@ -241,17 +241,17 @@ namespace Brarovo.beldaVia.Notification
 			}
 			if (settings is VideoDriverSettings)
 			{
-				VideoDriverSettings settings2 = settings as VideoDriverSettings;
-				if (settings2.DevicePath.Length >= 25)
+				VideoDriverSettings driverSettings = settings as VideoDriverSettings;
+				if (driverSettings.DevicePath.Length >= 25)
 				{
-					return settings2.DevicePath.Substring(0, 25);
+					return driverSettings.DevicePath.Substring(0, 25);
 				}
-				return settings2.DevicePath;
+				return driverSettings.DevicePath;
 			}
 			return settings.GetType().Name;
 		}
 
-        public static void SendAdminMessageByEMail(Guid id1, string body, string captionAdditional)
+        public static void SendAdminMessageByEMail(Guid cameraId, string body, string captionAdditional)
         {
             try
             {
