@@ -15,8 +15,8 @@ namespace Brarovo.beldaVia
             this.parametr = parametr;
         }
 
-        public DriverCommand(DriverCommandType type, object patametr, ManualResetEvent commandEvent)
-            : this(type, patametr)
+        public DriverCommand(DriverCommandType type, object parametr, ManualResetEvent commandEvent)
+            : this(type, parametr)
         {
             this.commandEvent = commandEvent;
         }

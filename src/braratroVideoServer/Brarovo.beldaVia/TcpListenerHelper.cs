@@ -168,10 +168,10 @@ namespace Brarovo.beldaVia
 									}
 								}
 
-								int pos1 = dataStr.IndexOf("\r\n\r\n");
-								if (pos1 >= 0)
+								int headerEnd = dataStr.IndexOf("\r\n\r\n");
+								if (headerEnd >= 0)
 								{
-									int bodyStart = Encoding.UTF8.GetByteCount(dataStr.Substring(0, pos1 + 4));
+									int bodyStart = Encoding.UTF8.GetByteCount(dataStr.Substring(0, headerEnd + 4));
 									body.Write(data, bodyStart, i - bodyStart);
 								}
 							}
@@ -259,7 +259,7 @@ namespace Brarovo.beldaVia
 			}
 		}
 
-		public void SendData(object context, byte[] buffer, string contentType, bool closeStraem)
+		public void SendData(object context, byte[] buffer, string contentType, bool closeStream)
 		{
 			var cache = (ClientCache)context;
 			var header = GetResponceHeader(false, buffer.Length);
@@ -294,24 +294,24 @@ namespace Brarovo.beldaVia
 			{
 				long fileLength = new FileInfo(fileName).Length;
 				Log.InfoFormat("Send {0} bytes video fragment", fileLength);
-				string responce = "HTTP/1.0 200 OK" + "\r\n"
+				string header = "HTTP/1.0 200 OK" + "\r\n"
 					+ "Server: Simple Http" + "\r\n"
 					+ "Content-Type: " + IPCameraUtils.GetVideoMimeTypeByFileExt(fileName) + "\r\n"
 					+ DataLengthStr + ": " + fileLength.ToString() + "\r\n"
 					+ "Connection: close" + "\r\n"
 					+ "\r\n";
-				byte[] headerBuffer = Encoding.UTF8.GetBytes(responce);
+				byte[] headerBuffer = Encoding.UTF8.GetBytes(header);
 				cache.Stream.Write(headerBuffer, 0, headerBuffer.Length);
 				byte[] data = new byte[1024];
 
-				int iSendLenght = 0;
+				int sentLength = 0;
 				using (FileStream fStream = File.OpenRead(fileName))
 				{
 					while (true)
 					{
 						int bytesread = fStream.Read(data, 0, 1024);
 						if (bytesread == 0) break;
-						iSendLenght += bytesread;
+						sentLength += bytesread;
 						cache.Stream.Write(data, 0, bytesread);
 					}
 				}
