@@ -65,8 +65,7 @@ namespace Brarovo.beldaVia
 		{
 			get
 			{
-				var name = GetType().Name + " [" + Process.GetCurrentProcess().Id + "]";
-				return name;
+				return GetType().Name + " [" + Process.GetCurrentProcess().Id + "]";
 			}
 		}
 

@@ -214,10 +214,7 @@ namespace Brarovo.beldaVia.VideoProtocol
                 var compressed = new byte[ms.Length];
                 ms.Read(compressed, 0, compressed.Length);
 
-                var lengthBuf = new byte[compressed.Length];
-                Buffer.BlockCopy(compressed, 0, lengthBuf, 0, compressed.Length);
-
-                return Convert.ToBase64String(lengthBuf);
+                return Convert.ToBase64String(compressed);
             }
         }
 

@@ -52,12 +52,12 @@ namespace Brarovo.beldaVia.VideoStorage {
 			BeldaViaServer.EncoderLog.InfoFormat("From: {0}, duration: {1}", fromDateTime, toDateTime - fromDateTime);
 
 			Log.InfoFormat("From: {0}, duration: {1}", fromDateTime, toDateTime - fromDateTime);
-			var s = Storage.Instance.GetFileInfoForDateTime(driver, fromDateTime, toDateTime, true);
-			if (s == null || s.Count == 0)
+			var files = Storage.Instance.GetFileInfoForDateTime(driver, fromDateTime, toDateTime, true);
+			if (files == null || files.Count == 0)
 			{
 				throw new Exception(string.Format(braratroVideoServer.Properties.Resources.EncoderHelper_GetClosedFilesNoRecordedEvents, IPCameraUtils.FromVideoTime(from)));
 			}
-			return s;
+			return files;
 		}
 
         public static void SafeDeleteFile(string file)

@@ -88,11 +88,10 @@ namespace Brarovo.beldaVia.VideoStorage {
             }
 
             var res = new List<EncodedFile>();
-            var ff = new EncodedFile
+            res.Add(new EncodedFile
             {
                 FilePath = dst
-            };
-            res.Add(ff);
+            });
             return res;
         }
         private static bool CopyFfmpeg(StorageFileInfo fInfo, string dst, string encoderArgs, string ffmpegFile)
