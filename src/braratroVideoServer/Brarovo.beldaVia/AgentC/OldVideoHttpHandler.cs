@@ -18,7 +18,7 @@ namespace Brarovo.beldaVia.AgentC
         // Cach
         private readonly Dictionary<VideoInfoCach, List<StorageFileInfo>> videoInfoCach = new Dictionary<VideoInfoCach, List<StorageFileInfo>>();
 
-        #region IServerConnected Members
+        #region BaseListnerHandler Members
 
         public override ProcessedRequestResult OnCommand(IServer sender, string httpMethod, string cmd, object context)
         {

@@ -21,7 +21,7 @@ namespace Brarovo.beldaVia.AgentC
 
         public event DeviceStatusEventHandler DeviceStatus;
 
-        #region IVideoDriver Members
+        #region IVideoAgent Members
 
         public void Start(int httpPort)
         {
