@@ -15,8 +15,8 @@ namespace Brarovo.beldaVia.AgentC
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(OldVideoHttpHandler));
         private readonly Regex regex = new Regex(@"^GET /(?<command>[^']+)-(?<time1>\d+)-(?<time2>\d+)-(?<time3>\d+)-(?<time4>\d+)-(?<id>[^\s]+).*");
 
-        // Cach
-        private readonly Dictionary<VideoInfoCach, List<StorageFileInfo>> videoInfoCach = new Dictionary<VideoInfoCach, List<StorageFileInfo>>();
+        // Cache
+        private readonly Dictionary<VideoInfoCacheKey, List<StorageFileInfo>> videoInfoCache = new Dictionary<VideoInfoCacheKey, List<StorageFileInfo>>();
 
         #region BaseListnerHandler Members
 
@@ -262,20 +262,20 @@ namespace Brarovo.beldaVia.AgentC
             }
             Log.Info("Find files: " + result.result);
 
-            lock (this.videoInfoCach)
+            lock (this.videoInfoCache)
             {
-                var cach = new VideoInfoCach(timeStamp, timeDeltaFrom, timeDeltaTo, device.GetId());
-                List<StorageFileInfo> oldCach;
-                if (!this.videoInfoCach.TryGetValue(cach, out oldCach))
+                var key = new VideoInfoCacheKey(timeStamp, timeDeltaFrom, timeDeltaTo, device.GetId());
+                List<StorageFileInfo> cachedList;
+                if (!this.videoInfoCache.TryGetValue(key, out cachedList))
                 {
-                    if (this.videoInfoCach.Count > 5)
+                    if (this.videoInfoCache.Count > 5)
                     {
-                        var enumerator = this.videoInfoCach.Keys.GetEnumerator();
+                        var enumerator = this.videoInfoCache.Keys.GetEnumerator();
                         enumerator.MoveNext();
-                        this.videoInfoCach.Remove(enumerator.Current);
+                        this.videoInfoCache.Remove(enumerator.Current);
                     }
 
-                    this.videoInfoCach.Add(cach, fileInfoList);
+                    this.videoInfoCache.Add(key, fileInfoList);
                 }
             }
             return ProtocolHelper.SerializeObject(result);
@@ -293,23 +293,23 @@ namespace Brarovo.beldaVia.AgentC
             }
 
             List<StorageFileInfo> fileInfoList;
-            var cach = new VideoInfoCach(timeStamp, timeDeltaFrom, timeDeltaTo, device.GetId());
-            lock (this.videoInfoCach)
+            var key = new VideoInfoCacheKey(timeStamp, timeDeltaFrom, timeDeltaTo, device.GetId());
+            lock (this.videoInfoCache)
             {
-                if (!this.videoInfoCach.TryGetValue(cach, out fileInfoList))
+                if (!this.videoInfoCache.TryGetValue(key, out fileInfoList))
                 {
-                    if (this.videoInfoCach.Count > 5)
+                    if (this.videoInfoCache.Count > 5)
                     {
-                        var enumerator = this.videoInfoCach.Keys.GetEnumerator();
+                        var enumerator = this.videoInfoCache.Keys.GetEnumerator();
                         enumerator.MoveNext();
-                        this.videoInfoCach.Remove(enumerator.Current);
+                        this.videoInfoCache.Remove(enumerator.Current);
                     }
 
                     fileInfoList = GetFileInfoForDateTime(device, timeStamp, timeDeltaFrom, timeDeltaTo);
                 }
                 else
                 {
-                    this.videoInfoCach.Remove(cach);
+                    this.videoInfoCache.Remove(key);
                 }
             }
 
@@ -343,9 +343,9 @@ namespace Brarovo.beldaVia.AgentC
             return ProtocolHelper.SerializeObject(VideoStorageConfig.Instance.CfgList);
         }
 
-        private class VideoInfoCach
+        private class VideoInfoCacheKey
         {
-            public VideoInfoCach(long timeStamp, long timeDeltaFrom, long timeDeltaTo, Guid deviceId)
+            public VideoInfoCacheKey(long timeStamp, long timeDeltaFrom, long timeDeltaTo, Guid deviceId)
             {
                 this.TimeStamp = timeStamp;
                 this.TimeDeltaFrom = timeDeltaFrom;
@@ -363,7 +363,7 @@ namespace Brarovo.beldaVia.AgentC
 
             public override bool Equals(object obj)
             {
-                var other = obj as VideoInfoCach;
+                var other = obj as VideoInfoCacheKey;
                 return other != null
                     && other.TimeStamp == this.TimeStamp
                     && other.TimeDeltaFrom == this.TimeDeltaFrom

@@ -94,7 +94,7 @@ namespace Brarovo.beldaVia.VideoProtocol.VideoInfo
                 else if (cmd.StartsWith(ProtocolInfo.RebootComp))
                 {
                     Log.Info("Do Reboot");
-                    var prcReboot = Process.Start(new ProcessStartInfo
+                    var rebootProcess = Process.Start(new ProcessStartInfo
                     {
                         FileName = "shutdown",
                         Arguments = "-r",
@@ -104,17 +104,17 @@ namespace Brarovo.beldaVia.VideoProtocol.VideoInfo
                         CreateNoWindow = true,
                         RedirectStandardOutput = true,
                     });
-                    prcReboot.WaitForExit();
+                    rebootProcess.WaitForExit();
                     var res = new StringBuilder();
-                    if (prcReboot.StandardOutput != null)
+                    if (rebootProcess.StandardOutput != null)
                     {
-                        var output = prcReboot.StandardOutput.ReadToEnd();
+                        var output = rebootProcess.StandardOutput.ReadToEnd();
                         Log.Info("Output: " + output);
                         res.AppendLine("Output: " + output);
                     }
-                    Log.Info("Result: " + prcReboot.ExitCode);
-                    res.AppendLine("Result: " + prcReboot.ExitCode);
-                    prcReboot.Dispose();
+                    Log.Info("Result: " + rebootProcess.ExitCode);
+                    res.AppendLine("Result: " + rebootProcess.ExitCode);
+                    rebootProcess.Dispose();
                     sender.SendString(context, res.ToString(), false);
                 }
                 else if (cmd == ProtocolInfo.TestSendEmailError)
