@@ -201,8 +201,8 @@ namespace Brarovo.beldaVia
 				if (body.Length < length)
 					Log.WarnFormat("Not all data received, try to increase timeout, value.Length: {0}, dataLength: {1}", body.Length, length);
 
-				var sc = new ClientCache(client, networkStream, headers) { Data = body.ToArray(), DataAsString = Encoding.UTF8.GetString(body.ToArray()) };
-				closeStream = ProcessCommand(this, firstLine, uri, sc).CloseStream;
+				var cache = new ClientCache(client, networkStream, headers) { Data = body.ToArray(), DataAsString = Encoding.UTF8.GetString(body.ToArray()) };
+				closeStream = ProcessCommand(this, firstLine, uri, cache).CloseStream;
 			}
 			if (closeStream)
 				client.Close();

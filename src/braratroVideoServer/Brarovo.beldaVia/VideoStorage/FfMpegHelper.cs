@@ -122,14 +122,14 @@ namespace Brarovo.beldaVia.VideoStorage {
             try {
                 string args;
                 var i = 1;
-                foreach (var s in files)
+                foreach (var part in files)
                 {
                     var file = Path.ChangeExtension(dstFile, i + ".avi");
                     VideoEncoder.SafeDeleteFile(file);
                     args = string.Format(Config.Instance.EncoderVideoAccurate
                                         ? "-ss {2} -i \"{0}\" {4} -t {3} -slang 866 \"{1}\""
                                         : "-i \"{0}\" {4} -ss {2} -t {3} -slang 866 \"{1}\"",                
-                        s.FileName, file, s.From, s.To - s.From, "-sameq -acodec copy");
+                        part.FileName, file, part.From, part.To - part.From, "-sameq -acodec copy");
 
                     
                     if (StartProcessAndWaitForExit(ffmpegFile, args, new FileInfo(ffmpegFile).DirectoryName) != 0)
@@ -142,7 +142,7 @@ namespace Brarovo.beldaVia.VideoStorage {
                 using (var all = File.Create(Path.ChangeExtension(dstFile, "all.avi")))
                 {
                     var buffer = new byte[1048576];
-                    foreach (var s in files)
+                    foreach (var part in files)
                     {
                         using (var srcFile =
                             File.OpenRead(Path.ChangeExtension(dstFile, i + ".avi")))
