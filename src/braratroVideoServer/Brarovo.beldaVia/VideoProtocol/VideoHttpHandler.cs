@@ -24,8 +24,8 @@ namespace Brarovo.beldaVia.VideoProtocol
             handlers.Add(ClientCommands.GetVideo, (paramValues, sender, context) =>
             {
                 var values = new EncoderValues(paramValues);
-                values.From = (IPCameraUtils.FromUnixTime(values.From).Ticks - new DateTime(1970, 1, 1).Ticks) / 10000000;
-                values.To = (IPCameraUtils.FromUnixTime(values.To).Ticks - new DateTime(1970, 1, 1).Ticks) / 10000000;
+                values.From = (IPCameraUtils.FromUnixTime(values.From).Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond;
+                values.To = (IPCameraUtils.FromUnixTime(values.To).Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond;
                 paramValues["from"] = values.From.ToString(); paramValues["to"] = values.To.ToString();
                 UploadFile(paramValues, sender, context);
                 return true;
@@ -214,10 +214,7 @@ namespace Brarovo.beldaVia.VideoProtocol
                 var compressed = new byte[ms.Length];
                 ms.Read(compressed, 0, compressed.Length);
 
-                var lengthBuf = new byte[compressed.Length];
-                Buffer.BlockCopy(compressed, 0, lengthBuf, 0, compressed.Length);
-
-                return Convert.ToBase64String(lengthBuf);
+                return Convert.ToBase64String(compressed);
             }
         }
 
