@@ -61,7 +61,7 @@ namespace velvoBex.Net.UpgradeTool.Core.Tests
         [Fact]
         public void RulesRunInAscendingNumber()
         {
-            // 55 (RMS52622, compiled from the other folder, after 69) must turn tobaccoMark into commodityMark before 69 (RMS54836) parses it.
+            // 55 (RMS52622) must turn tobaccoMark into commodityMark before 69 (RMS54836) parses it.
             var xml = Load(Order, "order-101.xml");
 
             new EntityUpgrader().Upgrade(Order, xml);
