@@ -23,22 +23,22 @@ namespace velvoBex.Net.UpgradeTool.Core.UpgradeRules
             var discounts = xml.Element("discounts");
             if (discounts != null)
             {
-                foreach (var applicableEntryIds in discounts.GetList("items")
+                foreach (var discountEntry in discounts.GetList("items")
                     .Concat(discounts.GetList("fixedAppliedDiscounts").Select(x => x.Element("discount")))
                     .Select(x => (Discount: x, ApplicableIds: x.Element("applicableEntryIds")))
                     .Where(x => x.ApplicableIds != null))
                 {
-                    var (discount, list) = applicableEntryIds;
+                    var (discount, list) = discountEntry;
                     var userSum = discount.Element("userSum")?.Value ?? "0";
 
-                    var arr = new System.Collections.Generic.List<XElement>();
+                    var keyValueElements = new System.Collections.Generic.List<XElement>();
                     foreach (var id in discount.GetList("applicableEntryIds").Select(x => x.Value).ToList())
                     {
-                        arr.Add(new XElement("k", id));
-                        arr.Add(new XElement("v", userSum));
+                        keyValueElements.Add(new XElement("k", id));
+                        keyValueElements.Add(new XElement("v", userSum));
                     }
 
-                    list.ReplaceAll(arr);
+                    list.ReplaceAll(keyValueElements);
                 }
             }
 
