@@ -19,9 +19,9 @@ namespace velvoBex.Net.UpgradeTool.Core.UpgradeRules
         {
             foreach (var item in xml.GetEntities(ItemNameField))
             {
-                foreach (var containers in item.GetList(ContainersCollectionField))
+                foreach (var containerEntry in item.GetList(ContainersCollectionField))
                 {
-                    var container = containers.Element(ContainerNameField);
+                    var container = containerEntry.Element(ContainerNameField);
 
                     if (container != null)
                     {
