@@ -18,7 +18,7 @@ namespace Brarovo.CashServer.ServiceControl
 {
     public sealed partial class ServiceControl : Form
     {
-        private readonly TaskScheduler synchronizationContext;
+        private readonly TaskScheduler uiScheduler;
         private CashServerServiceProxy remoteProxy;
 
         public ServiceControl()
@@ -26,7 +26,7 @@ namespace Brarovo.CashServer.ServiceControl
             InitializeComponent();
 
             notifyIcon.Icon = Resources.BrarovoDisabled;
-            synchronizationContext = TaskScheduler.FromCurrentSynchronizationContext();
+            uiScheduler = TaskScheduler.FromCurrentSynchronizationContext();
             Text = "braratro Cash Server Service Control";
         }
 
@@ -83,10 +83,10 @@ namespace Brarovo.CashServer.ServiceControl
                 throw new ArgumentNullException("configParams");
             }
 
-            bool specially = configParams.Code.IsNullOrEmpty();
+            bool showRegisterForm = configParams.Code.IsNullOrEmpty();
             while (true)
             {
-                if (specially && !TerminalRegisterForm.ShowTerminalRegisterForm(configParams))
+                if (showRegisterForm && !TerminalRegisterForm.ShowTerminalRegisterForm(configParams))
                 {
                     return;
                 }
@@ -94,7 +94,7 @@ namespace Brarovo.CashServer.ServiceControl
                 {
                     return;
                 }
-                specially = true;
+                showRegisterForm = true;
                 string error;
                 if (remoteProxy.RegisterTerminal(configParams, out error))
                 {
@@ -123,7 +123,7 @@ namespace Brarovo.CashServer.ServiceControl
                             {
                                 throw ExceptionHelper.PrepareForRethrow((Exception)ex);
                             }, failedTask.Exception);
-                        }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, synchronizationContext);
+                        }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, uiScheduler);
                         return;
                     case ServerState.Terminated:
                         ShowBalloonTip(CommonLocalResources.CashServerStartup_Stopped, 1);
@@ -153,7 +153,7 @@ namespace Brarovo.CashServer.ServiceControl
                     }, task.Exception.InnerExceptions.Count == 1
                            ? task.Exception.InnerException
                            : task.Exception);
-            }, synchronizationContext);
+            }, uiScheduler);
         }
 
         private void exitToolStripMenuItem_Click(object sender, EventArgs e)
