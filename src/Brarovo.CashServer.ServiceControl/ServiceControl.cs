@@ -12,7 +12,6 @@ using Brarovo.Framework.Common;
 using Brarovo.CashServer.ServiceControl.Properties;
 using Brarovo.CashServer.Services;
 using Brarovo.Common.Csv;
-using SynchronizationContext = System.Threading.SynchronizationContext;
 
 namespace Brarovo.CashServer.ServiceControl
 {
@@ -256,7 +255,7 @@ namespace Brarovo.CashServer.ServiceControl
                     throw new BrarovoException("Нет открытых кассовых смен.");
                 }
                 var sessionsArray = sessions.ToArray();
-                var sessionsInfoStrings = sessionsArray.Select(i => (string)(i.Value)).ToList();
+                var sessionsInfoStrings = sessionsArray.Select(i => i.Value).ToList();
                 int selectedIndex = GetChooserDialogSelectedItemIndex("Открытые кассовые смены", sessionsInfoStrings);
                 if (selectedIndex > -1)
                 {
