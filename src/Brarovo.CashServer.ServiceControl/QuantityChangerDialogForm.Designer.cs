@@ -6,7 +6,7 @@ namespace Brarovo.CashServer.ServiceControl {
         private System.Windows.Forms.Button okButton;
         private System.Windows.Forms.Button clearButton;
         private System.Windows.Forms.Button cancelButton;
-        private System.Windows.Forms.Panel panel1;
+        private System.Windows.Forms.Panel itemsPanel;
         private System.Windows.Forms.Label minLabel;
         private System.Windows.Forms.Label maxLabel;
         private System.Windows.Forms.Label currentLabel;
@@ -23,7 +23,7 @@ namespace Brarovo.CashServer.ServiceControl {
             this.okButton = new System.Windows.Forms.Button();
             this.clearButton = new System.Windows.Forms.Button();
             this.cancelButton = new System.Windows.Forms.Button();
-            this.panel1 = new System.Windows.Forms.Panel();
+            this.itemsPanel = new System.Windows.Forms.Panel();
             this.minLabel = new System.Windows.Forms.Label();
             this.maxLabel = new System.Windows.Forms.Label();
             this.currentLabel = new System.Windows.Forms.Label();
@@ -68,13 +68,13 @@ namespace Brarovo.CashServer.ServiceControl {
             this.cancelButton.Text = "Cancel";
             this.cancelButton.UseVisualStyleBackColor = true;
             // 
-            // panel1
+            // itemsPanel
             // 
-            this.panel1.AutoScroll = true;
-            this.panel1.Location = new System.Drawing.Point(12, 25);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new System.Drawing.Size(516, 258);
-            this.panel1.TabIndex = 3;
+            this.itemsPanel.AutoScroll = true;
+            this.itemsPanel.Location = new System.Drawing.Point(12, 25);
+            this.itemsPanel.Name = "itemsPanel";
+            this.itemsPanel.Size = new System.Drawing.Size(516, 258);
+            this.itemsPanel.TabIndex = 3;
             // 
             // minLabel
             // 
@@ -113,7 +113,7 @@ namespace Brarovo.CashServer.ServiceControl {
             this.Controls.Add(this.currentLabel);
             this.Controls.Add(this.maxLabel);
             this.Controls.Add(this.minLabel);
-            this.Controls.Add(this.panel1);
+            this.Controls.Add(this.itemsPanel);
             this.Controls.Add(this.cancelButton);
             this.Controls.Add(this.clearButton);
             this.Controls.Add(this.okButton);

@@ -67,18 +67,18 @@ namespace Brarovo.CashServer.ServiceControl {
                 };
                 plusButton.Click += PlusButton_Click;
 
-                var uc = new UserControl {
+                var itemRow = new UserControl {
                     Dock = DockStyle.Top,
                     AutoSize = true
                 };
-                uc.Controls.AddRange(new Control[] {
+                itemRow.Controls.AddRange(new Control[] {
                     minusButton,
                     titleLabel,
                     valueLabel,
                     plusButton
                 });
 
-                panel1.Controls.Add(uc);
+                itemsPanel.Controls.Add(itemRow);
 
                 MinusButtons.Add(minusButton);
                 ValueLabels.Add(valueLabel);
@@ -107,11 +107,11 @@ namespace Brarovo.CashServer.ServiceControl {
         }
 
         private int GetItemWidth(int proportion = 1) {
-            return panel1.Width / ItemsCount * proportion;
+            return itemsPanel.Width / ItemsCount * proportion;
         }
 
         private Point GetItemLocation(int position = 1) {
-            return new Point(panel1.Width / ItemsCount * position, 0);
+            return new Point(itemsPanel.Width / ItemsCount * position, 0);
         }
 
         public void SetMinMaxCurrent(int min, int max) {
