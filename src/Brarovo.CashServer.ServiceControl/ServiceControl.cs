@@ -12,13 +12,12 @@ using Brarovo.Framework.Common;
 using Brarovo.CashServer.ServiceControl.Properties;
 using Brarovo.CashServer.Services;
 using Brarovo.Common.Csv;
-using SynchronizationContext = System.Threading.SynchronizationContext;
 
 namespace Brarovo.CashServer.ServiceControl
 {
     public sealed partial class ServiceControl : Form
     {
-        private readonly TaskScheduler synchronizationContext;
+        private readonly TaskScheduler uiScheduler;
         private CashServerServiceProxy remoteProxy;
 
         public ServiceControl()
@@ -26,7 +25,7 @@ namespace Brarovo.CashServer.ServiceControl
             InitializeComponent();
 
             notifyIcon.Icon = Resources.BrarovoDisabled;
-            synchronizationContext = TaskScheduler.FromCurrentSynchronizationContext();
+            uiScheduler = TaskScheduler.FromCurrentSynchronizationContext();
             Text = "braratro Cash Server Service Control";
         }
 
@@ -83,10 +82,10 @@ namespace Brarovo.CashServer.ServiceControl
                 throw new ArgumentNullException("configParams");
             }
 
-            bool specially = configParams.Code.IsNullOrEmpty();
+            bool showRegisterForm = configParams.Code.IsNullOrEmpty();
             while (true)
             {
-                if (specially && !TerminalRegisterForm.ShowTerminalRegisterForm(configParams))
+                if (showRegisterForm && !TerminalRegisterForm.ShowTerminalRegisterForm(configParams))
                 {
                     return;
                 }
@@ -94,7 +93,7 @@ namespace Brarovo.CashServer.ServiceControl
                 {
                     return;
                 }
-                specially = true;
+                showRegisterForm = true;
                 string error;
                 if (remoteProxy.RegisterTerminal(configParams, out error))
                 {
@@ -123,7 +122,7 @@ namespace Brarovo.CashServer.ServiceControl
                             {
                                 throw ExceptionHelper.PrepareForRethrow((Exception)ex);
                             }, failedTask.Exception);
-                        }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, synchronizationContext);
+                        }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, uiScheduler);
                         return;
                     case ServerState.Terminated:
                         ShowBalloonTip(CommonLocalResources.CashServerStartup_Stopped, 1);
@@ -153,7 +152,7 @@ namespace Brarovo.CashServer.ServiceControl
                     }, task.Exception.InnerExceptions.Count == 1
                            ? task.Exception.InnerException
                            : task.Exception);
-            }, synchronizationContext);
+            }, uiScheduler);
         }
 
         private void exitToolStripMenuItem_Click(object sender, EventArgs e)
@@ -256,7 +255,7 @@ namespace Brarovo.CashServer.ServiceControl
                     throw new BrarovoException("Нет открытых кассовых смен.");
                 }
                 var sessionsArray = sessions.ToArray();
-                var sessionsInfoStrings = sessionsArray.Select(i => (string)(i.Value)).ToList();
+                var sessionsInfoStrings = sessionsArray.Select(i => i.Value).ToList();
                 int selectedIndex = GetChooserDialogSelectedItemIndex("Открытые кассовые смены", sessionsInfoStrings);
                 if (selectedIndex > -1)
                 {
