@@ -265,23 +265,23 @@ namespace Brarovo.CashServer.Devices.Printers
           return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortOpenError, portName, WinApi.GetLastErrorMessage());
         }
 
-        var hWriteEvent = new NativeOverlapped();
-        var hReadEvent = new NativeOverlapped();
+        var writeOverlapped = new NativeOverlapped();
+        var readOverlapped = new NativeOverlapped();
         var isReadPending = false;
         var responseData = new byte[minLength];
         var hData = GCHandle.Alloc(data, GCHandleType.Pinned);
         var hResponseData = GCHandle.Alloc(responseData, GCHandleType.Pinned);
         try
         {
-          hWriteEvent = new NativeOverlapped { EventHandle = WinApi.CreateEvent(IntPtr.Zero, true, false, null) };
-          if (hWriteEvent.EventHandle == IntPtr.Zero)
+          writeOverlapped = new NativeOverlapped { EventHandle = WinApi.CreateEvent(IntPtr.Zero, true, false, null) };
+          if (writeOverlapped.EventHandle == IntPtr.Zero)
           {
             Log.Error($"Failed to create event with error: ({Marshal.GetLastWin32Error()}) {WinApi.GetLastErrorMessage()}");
             return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortInitError, WinApi.GetLastErrorMessage());
           }
 
           uint bytes = 0;
-          if (!WinApi.WriteFile(hPort, data, (uint)data.Length, ref bytes, ref hWriteEvent))
+          if (!WinApi.WriteFile(hPort, data, (uint)data.Length, ref bytes, ref writeOverlapped))
           {
             if (Marshal.GetLastWin32Error() != WinApi.ERROR_IO_PENDING)
             {
@@ -289,7 +289,7 @@ namespace Brarovo.CashServer.Devices.Printers
               return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortWriteError, WinApi.GetLastErrorMessage());
             }
 
-            var result = WinApi.WaitForSingleObject(hWriteEvent.EventHandle, ParallelPortWriteTimeout);
+            var result = WinApi.WaitForSingleObject(writeOverlapped.EventHandle, ParallelPortWriteTimeout);
             if (result != WinApi.WAIT_OBJECT_0)
             {
               if (result == WinApi.WAIT_TIMEOUT)
@@ -304,7 +304,7 @@ namespace Brarovo.CashServer.Devices.Printers
               return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortWriteError, WinApi.GetLastErrorMessage());
             }
 
-            if (!WinApi.GetOverlappedResult(hPort, ref hWriteEvent, out bytes, false))
+            if (!WinApi.GetOverlappedResult(hPort, ref writeOverlapped, out bytes, false))
             {
               Log.Error($"Failed to write to port with error: ({Marshal.GetLastWin32Error()}) {WinApi.GetLastErrorMessage()}");
               return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortWriteError, WinApi.GetLastErrorMessage());
@@ -316,9 +316,9 @@ namespace Brarovo.CashServer.Devices.Printers
           if (!waitResponse)
             return PortWriterResult.StatusOk;
 
-          hReadEvent = new NativeOverlapped { EventHandle = WinApi.CreateEvent(IntPtr.Zero, true, false, null) };
-          isReadPending = !WinApi.ReadFile(hPort, responseData, minLength, ref bytes, ref hReadEvent) && Marshal.GetLastWin32Error() == WinApi.ERROR_IO_PENDING;
-          var res = WinApi.WaitForSingleObject(hReadEvent.EventHandle, timeout);
+          readOverlapped = new NativeOverlapped { EventHandle = WinApi.CreateEvent(IntPtr.Zero, true, false, null) };
+          isReadPending = !WinApi.ReadFile(hPort, responseData, minLength, ref bytes, ref readOverlapped) && Marshal.GetLastWin32Error() == WinApi.ERROR_IO_PENDING;
+          var res = WinApi.WaitForSingleObject(readOverlapped.EventHandle, timeout);
           if (res != WinApi.WAIT_OBJECT_0)
           {
             if (res == WinApi.WAIT_TIMEOUT)
@@ -333,7 +333,7 @@ namespace Brarovo.CashServer.Devices.Printers
             return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortReadError, WinApi.GetLastErrorMessage());
           }
 
-          if (!WinApi.GetOverlappedResult(hPort, ref hReadEvent, out bytes, false))
+          if (!WinApi.GetOverlappedResult(hPort, ref readOverlapped, out bytes, false))
           {
             Log.Error($"Failed to read from port with error: ({Marshal.GetLastWin32Error()}) {WinApi.GetLastErrorMessage()}");
             return PortWriterResult.HandleErrorFormat(DevicesLocalResources.PortReadError, WinApi.GetLastErrorMessage());
@@ -347,11 +347,11 @@ namespace Brarovo.CashServer.Devices.Printers
             WinApi.CancelIo(hPort);
           // a cancelled I/O still writes to its overlapped and buffer until it completes
           if (isConnectionBroken)
-            WinApi.GetOverlappedResult(hPort, ref hWriteEvent, out _, true);
+            WinApi.GetOverlappedResult(hPort, ref writeOverlapped, out _, true);
           if (isResponseBroken && isReadPending)
-            WinApi.GetOverlappedResult(hPort, ref hReadEvent, out _, true);
-          WinApi.CloseHandle(hWriteEvent.EventHandle);
-          WinApi.CloseHandle(hReadEvent.EventHandle);
+            WinApi.GetOverlappedResult(hPort, ref readOverlapped, out _, true);
+          WinApi.CloseHandle(writeOverlapped.EventHandle);
+          WinApi.CloseHandle(readOverlapped.EventHandle);
           hData.Free();
           hResponseData.Free();
         }
