@@ -1,4 +1,4 @@
-/* Stand-in for the modem lines of a serial port (device stand-in of 003_DevicesPrinters).
+/* Stand-in for the modem lines of a serial port (device stand-in for Brarovo.CashServer.Devices.Printers).
  * A socat pty plays the serial printer, but a pty has no modem lines: TIOCMGET/TIOCMSET/TIOCMBIS/TIOCMBIC
  * fail with ENOTTY, and Mono's SerialPort.Open() gives up. Loaded with LD_PRELOAD, this wraps ioctl():
  * where a pty refuses those four requests they succeed, and TIOCMGET reports CTS, DSR and CD high, or the

@@ -18,18 +18,18 @@ namespace Brarovo.CashServer.StandIn.Printers
         public static int Run(string[] args)
         {
             var kind = args.Length > 1 ? args[1] : string.Empty;
-            var jobAt = kind == "com" ? 6 : kind == "lpt" ? 3 : kind == "tcp" ? 4 : -1;
-            if (jobAt < 0 || (args.Length != jobAt + 2 && args.Length != jobAt + 4))
+            var codePageAt = kind == "com" ? 6 : kind == "lpt" ? 3 : kind == "tcp" ? 4 : -1;
+            if (codePageAt < 0 || (args.Length != codePageAt + 2 && args.Length != codePageAt + 4))
             {
                 Console.Error.WriteLine(Usage);
                 return 1;
             }
 
-            var data = PortWriterHelper.WideCharToBytes(args[jobAt + 1], args[jobAt]);
-            Console.WriteLine("job ({0}): {1}", args[jobAt], BitConverter.ToString(data));
-            var waitResponse = args.Length == jobAt + 4;
-            var replyLength = waitResponse ? uint.Parse(args[jobAt + 2]) : 0;
-            var timeout = waitResponse ? uint.Parse(args[jobAt + 3]) : 0;
+            var data = PortWriterHelper.WideCharToBytes(args[codePageAt + 1], args[codePageAt]);
+            Console.WriteLine("job ({0}): {1}", args[codePageAt], BitConverter.ToString(data));
+            var waitResponse = args.Length == codePageAt + 4;
+            var replyLength = waitResponse ? uint.Parse(args[codePageAt + 2]) : 0;
+            var timeout = waitResponse ? uint.Parse(args[codePageAt + 3]) : 0;
 
             PortWriterResult result;
             if (kind == "tcp")
