@@ -492,7 +492,7 @@ namespace Brarovo.Front.DeliveryRestrictions
 				return new FindRestrictionItemsByAddressResult(
 					geocodeServiceError: false,
 					connectionError: true,
-					geocodeError: false);
+					addressNotFoundError: false);
 			}
 			catch (ServiceException ex)
 			{
@@ -500,7 +500,7 @@ namespace Brarovo.Front.DeliveryRestrictions
 				return new FindRestrictionItemsByAddressResult(
 					geocodeServiceError: true,
 					connectionError: false,
-					geocodeError: false);
+					addressNotFoundError: false);
 			}
 			if (geocodeResult.Error || geocodeResult.AddressNotFoundError)
 			{
@@ -688,22 +688,22 @@ namespace Brarovo.Front.DeliveryRestrictions
 				return commonRestrictionCheck;
 			}
 
-			var deliveryRestrictionsRequest = request.IsCourierDelivery ? GetRestrictions(request, restrictions) : null;
-			var сonnectionError = deliveryRestrictionsRequest != null && deliveryRestrictionsRequest.ConnectionError;
-			if (!restrictions.Restrictions.Any() || сonnectionError)
+			var foundRestrictions = request.IsCourierDelivery ? GetRestrictions(request, restrictions) : null;
+			var connectionError = foundRestrictions != null && foundRestrictions.ConnectionError;
+			if (!restrictions.Restrictions.Any() || connectionError)
 			{
 				var duration = CalculateDeliveryDuration(request, null);
 				var checkConditionResult = CheckConditionResult.CreateAllow(
 					duration,
-					сonnectionError ? DeliveryRestrictionsLocalResources.CommunicationWithServerLostAttention : null);
-				if (deliveryRestrictionsRequest != null)
+					connectionError ? DeliveryRestrictionsLocalResources.CommunicationWithServerLostAttention : null);
+				if (foundRestrictions != null)
 				{
-					checkConditionResult.Location = deliveryRestrictionsRequest.Location;
+					checkConditionResult.Location = foundRestrictions.Location;
 				}
 				return checkConditionResult;
 			}
 
-			if (deliveryRestrictionsRequest != null && deliveryRestrictionsRequest.AddressNotFoundError)
+			if (foundRestrictions != null && foundRestrictions.AddressNotFoundError)
 			{
 				var duration = CalculateDeliveryDuration(request, null);
 				return CheckConditionResult.Reject(
@@ -716,7 +716,7 @@ namespace Brarovo.Front.DeliveryRestrictions
 				return CheckSuitableRestrictions(request, resultItems);
 			}
 
-			return CheckDeliveryByZones(request, deliveryRestrictionsRequest);
+			return CheckDeliveryByZones(request, foundRestrictions);
 		}
 
 		sealed class FindRestrictionItemsByAddressResult
@@ -751,11 +751,11 @@ namespace Brarovo.Front.DeliveryRestrictions
 			}
 
 			//Конструктор
-			internal FindRestrictionItemsByAddressResult(bool geocodeServiceError, bool connectionError = false, bool geocodeError = false)
+			internal FindRestrictionItemsByAddressResult(bool geocodeServiceError, bool connectionError = false, bool addressNotFoundError = false)
 			{
 				GeocodeServiceError = geocodeServiceError;
 				ConnectionError = connectionError;
-				AddressNotFoundError = geocodeError;
+				AddressNotFoundError = addressNotFoundError;
 			}
 
 			//Конструктор
