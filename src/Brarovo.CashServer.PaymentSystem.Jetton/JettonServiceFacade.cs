@@ -23,7 +23,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
 		private Organization organization;
 		
 		#region Logging
-		private static readonly ILog Log = Framework.Common.ILoggingFactoryExtensions.GetLogger<JettonServiceFacade>(Framework.Common.LogFactory.Instance);
+		private static readonly ILog Log = LogFactory.Instance.GetLogger<JettonServiceFacade>();
 		#endregion
 		#region CompatiblePaymentTypes
 		
@@ -186,11 +186,11 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
 		#endregion
 		#region GetBalance
 		public List<Pair<string, decimal>> GetBalance(string cardExternalId, out string errorForUser) {
-			var guid = Guid.NewGuid();
+			var requestId = Guid.NewGuid();
 			List<Pair<string, decimal>> result = null;
 			Action action = () => {
 				var accessor = PosService.GetAccessor(cardExternalId);
-				var response = PosService.Execute(guid, organization, accessor, JettonConfig.Instance.CheckServiceId, 0);
+				var response = PosService.Execute(requestId, organization, accessor, JettonConfig.Instance.CheckServiceId, 0);
 
 				result = response.Blocks.Select(
 					pair => new Pair<string, decimal>(
@@ -218,16 +218,16 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
 			Log.DebugFormat("Performing authorize card: cardExternalId={0}", CardUtils.MaskCardTrack(cardExternalId));
 
 			try {
-				var authClient = PosService.RequestAuthorization(JettonConfig.Instance.OrganizationId, cardExternalId);
+				var authInfo = PosService.RequestAuthorization(JettonConfig.Instance.OrganizationId, cardExternalId);
 				
-				var availableOperations = authClient.AvailableServices.Select(
+				var availableOperations = authInfo.AvailableServices.Select(
 					service => new BraratroCardServiceDescr(
 						service.External,
 						service.Name,
 						service.MaxLimit,
 						service.UsesLeft,
 						service.ExternalMapping,
-						authClient.DeactivationDate));
+						authInfo.DeactivationDate));
 				
 				var compatiblePackages = CompatiblePaymentTypes
 										.SelectMany(
@@ -240,7 +240,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
 						? compatiblePackages.Sum(operation => operation.MaxLimit)
 						: null;
 				
-				var result = new BraratroCard(authClient.AccessorNumber, authClient.Name, authClient.State, availableOperations, cardAccountSum);
+				var result = new BraratroCard(authInfo.AccessorNumber, authInfo.Name, authInfo.State, availableOperations, cardAccountSum);
 				
 				Log.DebugFormat("Performed authorize card: cardExternalId={0}", CardUtils.MaskCardTrack(cardExternalId));
 				error = null;
@@ -515,9 +515,9 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
 		}
 		#endregion
 		#region GuestVisitsRegistration
-		private string GuestVisitsRegistration(Guid requestId, string cardExternalId, JettonCardTransaction transaction, JettonCheque cheque, Boolean comming, IBaseOrder order) {
-			var result = comming ? JettonLocalResources.GuestCameSuccessfull : JettonLocalResources.GuestLeftSuccessfull;
-			var serviceId = comming ? JettonConfig.Instance.GuestCameServiceId : JettonConfig.Instance.GuestLeftServiceId;
+		private string GuestVisitsRegistration(Guid requestId, string cardExternalId, JettonCardTransaction transaction, JettonCheque cheque, Boolean coming, IBaseOrder order) {
+			var result = coming ? JettonLocalResources.GuestCameSuccessfull : JettonLocalResources.GuestLeftSuccessfull;
+			var serviceId = coming ? JettonConfig.Instance.GuestCameServiceId : JettonConfig.Instance.GuestLeftServiceId;
 			Log.DebugFormat(
 				"Performing guest action: serviceId={0}, requestId={1}, cardExternalId={2}, transaction={3}, cheque={4}.",
 				serviceId,
@@ -535,10 +535,10 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
 					var service = braratroCard.Operations.FirstOrDefault(o => o.ServiceId == JettonConfig.Instance.GuestCameServiceId);
 					if (service != null) {
 						if (service.UsesLeft != null) {
-							result = string.Format(comming ? JettonLocalResources.GuestCameSuccessfullWithVisitsCount : JettonLocalResources.GuestLeftSuccessfullWithVisitsCount, service.UsesLeft.Value);
+							result = string.Format(coming ? JettonLocalResources.GuestCameSuccessfullWithVisitsCount : JettonLocalResources.GuestLeftSuccessfullWithVisitsCount, service.UsesLeft.Value);
 						}
 						if (service.DeactivationDate != null) {
-							result = string.Format(comming ? JettonLocalResources.GuestCameSuccessfullWithEndDate : JettonLocalResources.GuestLeftSuccessfullWithEndDate, service.DeactivationDate.Value);
+							result = string.Format(coming ? JettonLocalResources.GuestCameSuccessfullWithEndDate : JettonLocalResources.GuestLeftSuccessfullWithEndDate, service.DeactivationDate.Value);
 						}
 					}
 				} else {
