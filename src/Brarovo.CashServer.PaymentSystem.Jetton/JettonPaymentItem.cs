@@ -111,7 +111,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
     /// <param name="cardExternalId">Внешний номер карты (трекер).</param>
     /// <param name="sumToPay">Сумма к оплате.</param>
     /// <param name="maxLimit">Максимальное значение лимита (остаток) по карте на операцию.</param>
-    /// <param name="errorMessage">Если умма к оплате превышает лимит по карте - здесь сообщение об ошибке (если оно есть) или null (так как используется свое сообщение).</param>
+    /// <param name="errorMessage">Если сумма к оплате превышает лимит по карте - здесь сообщение об ошибке (если оно есть) или null (так как используется свое сообщение).</param>
     private bool CheckMaxLimitForPaymentCard(string cardExternalId, decimal sumToPay, ref decimal maxLimit, out string errorMessage) {
       var card = JettonPluginContext.Service.AuthorizeCard(cardExternalId, out errorMessage);
 
@@ -136,7 +136,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
           
       if(operation.UsesLeft.HasValue)
         if (operation.UsesLeft.Value == 0) {
-          errorMessage = string.Format(JettonLocalResources.NoUsesLeftError);
+          errorMessage = JettonLocalResources.NoUsesLeftError;
           Log.DebugFormat("No more such operations with Card {0} available", card.Track);
           return false;
         }
@@ -147,7 +147,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
         return true;
       }
 
-      maxLimit = (decimal)operation.MaxLimit.Value;
+      maxLimit = operation.MaxLimit.Value;
       errorMessage = string.Empty;
       Log.InfoFormat("Limit for Card {0} is {1}. Requestto pay {2}", card.Track, maxLimit, sumToPay);
       return maxLimit >= sumToPay;
@@ -171,8 +171,8 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
         var additionalOperationsData = BuildAdditionalOperationData(orderBuilder).ToList();
         Log.InfoFormat("Additional Operations Count: {0}", additionalOperationsData.Count);
 
-        var mul = additionalOperationsData.Count != 0;
-        if (mul && (orderBuilder.GetPaymentItems().Count() > 1 || orderBuilder.GetPrepayItems().Any())) {
+        var hasAdditionalOperations = additionalOperationsData.Count != 0;
+        if (hasAdditionalOperations && (orderBuilder.GetPaymentItems().Count() > 1 || orderBuilder.GetPrepayItems().Any())) {
           throw new BrarovoException(string.Format(JettonLocalResources.CategoriesAndCombinablePaymentErrorFormat, Type.Name));
         }
 
@@ -183,11 +183,11 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton {
             NonCashType.HasNominal ? NonCashType.Nominal : Sum,
             Transaction,
             cheque,
-            printCheque: !mul,
+            printCheque: !hasAdditionalOperations,
             order: orderBuilder);
 
 
-        if (mul) {
+        if (hasAdditionalOperations) {
             AdditionalOperationsId = new List<Guid>();
             ExtendedPaymentOperations(additionalOperationsData, cardExternalId, cheque, orderBuilder);
             cheque.PrintAndWait(orderBuilder);
