@@ -230,7 +230,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton
 
             if (types.Count == 0)
             {
-                JettonPluginContext.Log.Info("There is no braratroCard payment types to extended mapping.");
+                Log.Info("There is no braratroCard payment types to extended mapping.");
                 return;
             }
 
@@ -238,34 +238,34 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton
 
             foreach (var type in types)
             {
-                var xead = mapping.SingleOrDefault(m => m.Id == type.Id);
-                if (xead == null)
+                var typeMapping = mapping.SingleOrDefault(m => m.Id == type.Id);
+                if (typeMapping == null)
                 {
-                    xead = new PaymentTypeMapping
+                    typeMapping = new PaymentTypeMapping
                     {
                         Id = type.Id,
                         PaymetTypeName = type.Name
                     };
-                    xead.ExtendedOperations.Add(string.Empty);
-                    mapping.Add(xead);
-                    Log.InfoFormat("Adding payment type {0} ({1})", xead.PaymetTypeName, xead.Id);
+                    typeMapping.ExtendedOperations.Add(string.Empty);
+                    mapping.Add(typeMapping);
+                    Log.InfoFormat("Adding payment type {0} ({1})", typeMapping.PaymetTypeName, typeMapping.Id);
                 }
 
                 foreach (var category in categories)
                 {
-                    var cm = xead.CategoryMapping.SingleOrDefault(m => m.Id == category.Id);
+                    var categoryMapping = typeMapping.CategoryMapping.SingleOrDefault(m => m.Id == category.Id);
 
-                    if (cm == null)
+                    if (categoryMapping == null)
                     {
-                        cm = new ProductCategoryMapping
+                        categoryMapping = new ProductCategoryMapping
                         {
                             Id = category.Id,
                             CategoryName = category.Name,
                             CountCategoryOperationId = string.Empty,
                             SumCategoryOperationId = string.Empty,
                         };
-                        xead.CategoryMapping.Add(cm);
-                        Log.InfoFormat("Adding category {0} ({1})", cm.CategoryName, cm.Id);
+                        typeMapping.CategoryMapping.Add(categoryMapping);
+                        Log.InfoFormat("Adding category {0} ({1})", categoryMapping.CategoryName, categoryMapping.Id);
                     }
                 }
             }
