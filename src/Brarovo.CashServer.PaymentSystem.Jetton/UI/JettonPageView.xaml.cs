@@ -7,7 +7,7 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI
     using Brarovo.Framework.Common;
 
     /// <summary>
-    /// Логика взаимодействия для JetonPageView.xaml
+    /// Логика взаимодействия для JettonPageView.xaml
     /// </summary>
     public partial class JettonPageView
     {
@@ -19,9 +19,9 @@ namespace Brarovo.CashServer.PaymentSystem.Jetton.UI
         }
 
         /// <summary> Установить контроллер </summary>
-        public void SetController(JettonPageController acontroller)
+        public void SetController(JettonPageController pageController)
         {
-            controller = acontroller;
+            controller = pageController;
             
             var isGuestLeftServiceIdNotSet = JettonConfig.Instance.GuestLeftServiceId.IsNullOrEmpty();
             var isGuestCameServiceIdNotSet = JettonConfig.Instance.GuestCameServiceId.IsNullOrEmpty();
